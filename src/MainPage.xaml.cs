@@ -15,7 +15,6 @@ using Xamarin.Essentials;
 
 namespace HejSvenska4
 {
-    [XamlFilePath("MainPage.xaml")]
     public partial class MainPage : ContentPage
     {
         //this xmlurl is the main url for xml in resources
@@ -147,7 +146,7 @@ namespace HejSvenska4
             getThemesAsync();
         }
 
-        private async void getThemesAsync()
+        public async void getThemesAsync()
         {
             mainSt.Children.Clear();
 
@@ -184,7 +183,7 @@ namespace HejSvenska4
             Frame topF = new Frame() { BackgroundColor = Color.Gray, Padding = 0, Margin = 0, HasShadow = false };
             Image img1 = new Image
             {
-                Source = ImageSource.FromResource("HejSvenska4.Interface.top_logo_mobile2.jpg", null)
+                Source = ImageSource.FromResource("HejSvenska4.Interface.top_logo_mobile2.jpg")
             };
             topF.Content = img1;
             themes.Children.Add(topF, 0, 0);
@@ -276,7 +275,7 @@ namespace HejSvenska4
                 var s_nr = (s as Label).ClassId.ToString();
                 Navigation.PushModalAsync(new InfoPage(s_nr));
             };
-            Image info_icon = new Image() { Source = ImageSource.FromResource("HejSvenska4.Interface.info.png", null) };
+            Image info_icon = new Image() { Source = ImageSource.FromResource("HejSvenska4.Interface.info.png") };
             info_icon.VerticalOptions = LayoutOptions.Start;
             info_icon.HorizontalOptions = LayoutOptions.Start;
             info_icon.HeightRequest = 30 * scale;
@@ -436,13 +435,13 @@ namespace HejSvenska4
             Frame topF = new Frame() { BackgroundColor = Color.Gray, Padding = 0, Margin = 0, HasShadow = false };
             Image img1 = new Image
             {
-                Source = ImageSource.FromResource("HejSvenska4.Interface.top_logo_mobile2.jpg", null)
+                Source = ImageSource.FromResource("HejSvenska4.Interface.top_logo_mobile2.jpg")
             };
             topF.Content = img1;
             chs.Children.Add(topF, 0, 0);
             Grid.SetColumnSpan(topF, 3);
 
-            Image backImg = new Image() { Source = ImageSource.FromResource("HejSvenska4.Interface.ico_back2.png", null) };
+            Image backImg = new Image() { Source = ImageSource.FromResource("HejSvenska4.Interface.ico_back2.png") };
             backImg.GestureRecognizers.Add(back_gr);
             chs.Children.Add(backImg, 0, 1);
 
@@ -591,7 +590,7 @@ namespace HejSvenska4
         {
             Image img1 = new Image
             {
-                Source = ImageSource.FromResource("HejSvenska4.Interface.bottomPlatta_3_rows.jpg", null)
+                Source = ImageSource.FromResource("HejSvenska4.Interface.bottomPlatta_3_rows.jpg")
             };
             gr.Children.Add(img1);
 
@@ -683,7 +682,7 @@ namespace HejSvenska4
             }
             if (type == "O5B")
             {
-                Navigation.PushModalAsync(new Parts.O5b(specs), false);
+                Navigation.PushModalAsync(new Parts.O5(specs), false);
             }
             if (type == "O6")
             {
@@ -728,7 +727,7 @@ namespace HejSvenska4
             }
             if (type == "O15")
             {
-                Navigation.PushModalAsync(new Parts.O15(specs), false);
+                Navigation.PushModalAsync(new Parts.O12(specs), false);
             }
             if (type == "O15B")
             {
@@ -752,7 +751,7 @@ namespace HejSvenska4
             }
             if (type == "O20")
             {
-                Navigation.PushModalAsync(new Parts.O20(specs), false);
+                Navigation.PushModalAsync(new Parts.O13(specs), false);
             }
             if (type == "O22")
             {

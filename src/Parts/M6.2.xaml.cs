@@ -129,8 +129,8 @@ namespace HejSvenska4.Parts
 					setPage();
 				}
 			};
-			sndAct = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.sound_act.png", null), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start, WidthRequest = 100 * scale, HeightRequest = 99 * scale };
-			snd = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png", null), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start, WidthRequest = 100 * scale, HeightRequest = 99 * scale };
+			sndAct = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.sound_act.png"), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start, WidthRequest = 100 * scale, HeightRequest = 99 * scale };
+			snd = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png"), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start, WidthRequest = 100 * scale, HeightRequest = 99 * scale };
 			titleGrid.Children.Add(snd);
 			titleGrid.Children.Add(sndAct);
 			MainGrid.Children.Add(titleGrid);
@@ -143,7 +143,7 @@ namespace HejSvenska4.Parts
 				pageCount++;
 				setPage();
 			};
-			nextPageBtn = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.next_127.png", null), HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.End, HeightRequest = 100 * scale, WidthRequest = 100 * scale, Margin = new Thickness { Top = 0, Right = 15 * scale, Bottom = 15 * scale, Left = 0 } };
+			nextPageBtn = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.next_127.png"), HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.End, HeightRequest = 100 * scale, WidthRequest = 100 * scale, Margin = new Thickness { Top = 0, Right = 15 * scale, Bottom = 15 * scale, Left = 0 } };
             if (tipBool)
             {
                 nextPageBtn.Margin = new Thickness { Top = 0, Right = 15 * scale, Bottom = 75 * scale, Left = 0 };
@@ -216,13 +216,13 @@ namespace HejSvenska4.Parts
 				var mDialog = pages[pageCount].m6Dialogs[i];
 				var container = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(15 * scale, 0, 15 * scale, 0), HeightRequest = 70 * scale };
 				var absLayout = new AbsoluteLayout { VerticalOptions = LayoutOptions.FillAndExpand };
-				var bubble1 = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.balloon_r2.png", null), Aspect = Aspect.Fill };
+				var bubble1 = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.balloon_r2.png"), Aspect = Aspect.Fill };
 				// Left speakers get a bubble that spans 80% of the width from the left edge, and
 				// right speakers get one that spans 80% from the right. The text rectangle below
 				// is shifted to match.
 				AbsoluteLayout.SetLayoutBounds(bubble1, new Rectangle(0, 0, 0.8, 1));
 				AbsoluteLayout.SetLayoutFlags(bubble1, AbsoluteLayoutFlags.All);
-				var bubble2 = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.balloon_l.png", null), Aspect = Aspect.Fill };
+				var bubble2 = new Image { Source = ImageSource.FromResource("HejSvenska4.Interface.balloon_l.png"), Aspect = Aspect.Fill };
 				AbsoluteLayout.SetLayoutBounds(bubble2, new Rectangle(1, 0, 0.8, 1));
 				AbsoluteLayout.SetLayoutFlags(bubble2, AbsoluteLayoutFlags.All);
 				if (mDialog.character == "left")

@@ -35,7 +35,7 @@ namespace HejSvenska4.Parts
 
         int pageCount = 0;
         List<int> pageIndexes = null;
-        List<O12Page> pages = null;
+        List<O15Page> pages = null;
 
         double fontSizTxt = 0;
         double fontSizInput = 0;
@@ -373,11 +373,11 @@ namespace HejSvenska4.Parts
 
 
 
-            pages = new List<O12Page>();
+            pages = new List<O15Page>();
             int mp = 0;
 
             foreach (var page in mainDoc.Descendants("page")){
-                O12Page p = new O12Page();
+                O15Page p = new O15Page();
                 // A page without an img element keeps an empty name and the picture frame is
                 // hidden; a missing snd or txt element throws instead.
                 p.Img = "";

@@ -179,7 +179,7 @@ namespace HejSvenska4.Parts
 
 				sndAct = new Image
 				{
-					Source = ImageSource.FromResource("HejSvenska4.Interface.sound_act.png", null),
+					Source = ImageSource.FromResource("HejSvenska4.Interface.sound_act.png"),
 					HorizontalOptions = LayoutOptions.Center,
 					VerticalOptions = LayoutOptions.Start,
 					WidthRequest = 100 * scaleFactor,
@@ -188,7 +188,7 @@ namespace HejSvenska4.Parts
 
 				snd = new Image
 				{
-					Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png", null),
+					Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png"),
 					HorizontalOptions = LayoutOptions.Center,
 					VerticalOptions = LayoutOptions.Start,
 					WidthRequest = 100 * scaleFactor,
@@ -299,7 +299,7 @@ namespace HejSvenska4.Parts
 
 			okBtn = new Image
 			{
-				Source = ImageSource.FromResource("HejSvenska4.Interface.Ok_Knapp105x84.png", null),
+				Source = ImageSource.FromResource("HejSvenska4.Interface.Ok_Knapp105x84.png"),
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Start,
 				Margin = new Thickness(0, -5 * scaleFactor, 10 * scaleFactor, 0),

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using HejSvenska4.Interface;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Plugin.SimpleAudioPlayer;
-using HejSvenska4.Interface;
 using Frame = Forms9Patch.Frame;
 using Label = Xamarin.Forms.Label;
 using Image = Xamarin.Forms.Image;

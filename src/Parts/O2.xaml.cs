@@ -344,7 +344,7 @@ namespace HejSvenska4.Parts {
                 };
 
                 Image sndImg = new Image() {
-                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png", null),
+                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png"),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center,
                     WidthRequest = 60 * scaleFactor,

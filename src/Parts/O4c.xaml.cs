@@ -232,7 +232,7 @@ namespace HejSvenska4.Parts
 
                 sndAct = new Image
                 {
-                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound_act.png", null),
+                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound_act.png"),
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Start,
                     WidthRequest = 100 * scaleFactor,
@@ -240,7 +240,7 @@ namespace HejSvenska4.Parts
                 };
                 snd = new Image
                 {
-                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png", null),
+                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png"),
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Start,
                     WidthRequest = 100 * scaleFactor,
@@ -509,7 +509,7 @@ namespace HejSvenska4.Parts
 
             Image closeBtn = new Image
             {
-                Source = ImageSource.FromResource("HejSvenska4.Interface.CloseButton1.png", null),
+                Source = ImageSource.FromResource("HejSvenska4.Interface.CloseButton1.png"),
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Start,
                 WidthRequest = 90 * scaleFactor,

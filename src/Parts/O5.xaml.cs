@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Xamarin.Forms;
-using HtmlLabel.Forms.Plugin;
 using System.Threading.Tasks;
 using System.Linq;
 

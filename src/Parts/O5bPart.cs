@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
 using Forms9Patch;
-using HejSvenska4.Models;
 using Plugin.SimpleAudioPlayer;
 using Octane.Xamarin.Forms.VideoPlayer;
 using Xamarin.Essentials;

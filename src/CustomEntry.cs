@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace HejSvenska4
+{
+    public class CustomEntry : Entry
+    {
+    }
+}
