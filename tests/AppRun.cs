@@ -33,6 +33,22 @@ namespace HejSvenska4.Tests
             return all;
         }
 
+        /// <summary>
+        /// Opens a part as a learner does: the theme (1 or 2 of the active ones), the chapter
+        /// (0-based) and then MainPage's own NextPart up to the part (0-based).
+        /// </summary>
+        public string OpenPart(int theme, int chapter, int part)
+        {
+            Do("tap " + theme, "tap " + (chapter + 2));
+            for (int i = 0; i < part; i++)
+            {
+                Globals.mp.NextPart();
+                Phone.Run(Phone.SettleMilliseconds);
+            }
+            Phone.TakeOutput();
+            return Screen = Phone.Screen();
+        }
+
         /// <summary>The number the screen gives the first tappable line holding the text.</summary>
         public string Number(string text)
         {
