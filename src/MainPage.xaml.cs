@@ -861,7 +861,7 @@ namespace HejSvenska4
                 BackgroundColor = Color.FromHex("#575781")
             };
 
-            lbl = new Label { Text = "Hello", TextColor = Color.White, FontSize = 18 * Scale, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.CenterAndExpand, TextType = TextType.Html, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, Margin=new Thickness(50, 0, 50, 0)};
+            lbl = new Label { Text = "Hello", TextColor = Color.White, FontSize = 18 * scale, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.CenterAndExpand, TextType = TextType.Html, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, Margin=new Thickness(50, 0, 50, 0)};
             btnTryAgain = new Button { Text = "Försök igen", Padding = new Thickness(10, 5, 10, 5), Margin = new Thickness(50, 0, 50, 10) };
             btnTryAgain.IsVisible = false;
             btnTryAgain.Clicked += tryAgainClicked;
@@ -884,7 +884,7 @@ namespace HejSvenska4
             var folderNa = "Hej4_Media";
             var filesUrl = @"https://learn.example/Zippar/Hej4_Media.zip";
             btnTryAgain.IsVisible = false;
-            lbl.FontSize = 18 * Scale;
+            lbl.FontSize = 18 * scale;
             lbl.Text = "Börjar hämta Media";
             await Task.Delay(500);
             ips.DownloadZip(filesUrl, folderNa, this);
@@ -913,7 +913,7 @@ namespace HejSvenska4
             }
             catch (Exception e)
             {
-                lbl.FontSize = 14 * Scale;
+                lbl.FontSize = 14 * scale;
                 var str = "<b>Kunde inte hämta mediafilerna!</b><br /><br />";
                 str += "Detta kan bero på att internetkopplingen<br />tappades under tiden.<br />";
                 str += "Du kan försöka klicka på knappen <br />'Försök igen' nedanför.<br /><br />";

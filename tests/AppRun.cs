@@ -29,7 +29,10 @@ namespace HejSvenska4.Tests
         {
             string all = "";
             foreach (var c in commands)
-                all += Screen = Phone.Command(c);
+            {
+                all += Phone.Command(c);
+                Screen = Phone.Screen();
+            }
             return all;
         }
 
