@@ -11,11 +11,26 @@ namespace HejSvenska4.Host
     /// </summary>
     public static class AppHead
     {
+        /// <summary>The Android path's local storage folder; a new empty one unless set.</summary>
+        public static string Storage { get; set; }
+
+        /// <summary>The server the media zip is downloaded from (setting HEJ4_MEDIA_SERVER).</summary>
+        public static string MediaServer { get; set; } = Environment.GetEnvironmentVariable("HEJ4_MEDIA_SERVER") ?? "http://127.0.0.1:8000/";
+
         public static HeadlessPhone Start(bool android, TextWriter echo)
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             var phone = new HeadlessPhone(android, echo);
             DependencyService.Register<Utils.IImageResource, ImageResource>();
+            if (android)
+            {
+                Storage ??= Directory.CreateTempSubdirectory("hej4-storage-").FullName;
+                DependencyService.Register<IFileHelper, FileHelper>();
+                DependencyService.Register<IDownloader, Downloader>();
+                DependencyService.Register<IZipper, Zipper>();
+                DependencyService.Register<IPlaySoundMV, PlaySoundMV>();
+                DependencyService.Register<IPlaySimpleSound, PlaySimpleSound>();
+            }
             phone.LoadApplication(new App());
             return phone;
         }

@@ -231,8 +231,6 @@ namespace Phone
                 case ImageButton ib:
                     parts.Add(SourceName(ib.Source));
                     break;
-                case Forms9PatchLike _:
-                    break;
                 default:
                     var source = view.GetType().GetProperty("Source")?.GetValue(view);
                     if (source != null)
@@ -253,8 +251,6 @@ namespace Phone
             if (view.Opacity < 1) parts.Add("dimmed " + view.Opacity.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
             return string.Join(" ", parts);
         }
-
-        abstract class Forms9PatchLike : View { }
 
         static string BorderColor(View view)
         {
@@ -367,9 +363,13 @@ namespace Phone
                 if (n < 1 || n > tappables.Count) throw new ArgumentException("no view number " + n);
                 return tappables[n - 1];
             }
-            return tappables.FirstOrDefault(v => Describe(v).IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
+            return tappables.FirstOrDefault(v => (Describe(v) + InnerText(v)).IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
                 ?? throw new ArgumentException("nothing to tap with " + what);
         }
+
+        /// <summary>The text of the labels inside a view, so a tile can be tapped by its words.</summary>
+        static string InnerText(Element element) =>
+            string.Concat(((IElementController)element).LogicalChildren.Select(c => (c is Label l ? " " + LabelText(l) : "") + InnerText(c)));
 
         void Tap(View view)
         {

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using HejSvenska4.Host;
+using Xunit;
+
+namespace HejSvenska4.Tests
+{
+    /// <summary>
+    /// The Android path: the media zip comes from a server on this machine into a fresh local
+    /// storage, and media and sounds are played from there.
+    /// </summary>
+    public class AndroidTests : IDisposable
+    {
+        readonly string zip = Path.Combine(Path.GetTempPath(), "hej4-test-" + Guid.NewGuid() + ".zip");
+        readonly int port;
+        HttpListener server;
+
+        public AndroidTests()
+        {
+            MediaZip.Make(Path.Combine(AppContext.BaseDirectory, "Hej4_Media"), zip);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            AppHead.MediaServer = "http://127.0.0.1:" + port + "/";
+            AppHead.Storage = Directory.CreateTempSubdirectory("hej4-test-storage-").FullName;
+        }
+
+        /// <summary>Serves the zip at the path the app asks for, the second half after a pause.</summary>
+        void StartServer()
+        {
+            server = new HttpListener();
+            server.Prefixes.Add(AppHead.MediaServer);
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true) Serve(server.GetContext());
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+        }
+
+        void Serve(HttpListenerContext context)
+        {
+            if (context.Request.Url.AbsolutePath != "/Zippar/Hej4_Media.zip")
+            {
+                context.Response.StatusCode = 404;
+                context.Response.Close();
+                return;
+            }
+            var bytes = File.ReadAllBytes(zip);
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length / 2);
+            context.Response.OutputStream.Flush();
+            Thread.Sleep(1500);
+            context.Response.OutputStream.Write(bytes, bytes.Length / 2, bytes.Length - bytes.Length / 2);
+            context.Response.Close();
+        }
+
+        [Fact]
+        public void ModelScreenPlaysItsSoundsFromLocalStorageToItsEnd()
+        {
+            StartServer();
+            var app = new AppRun(true);
+            app.Do("wait 4500");
+            var local = Path.Combine(AppHead.Storage, "Hej4_Media") + "/";
+            app.OpenPart(1, 3, 0);
+            Assert.Contains("[sound] plays " + local + "t1_tip_m7c.mp3", app.Do("tap sound.png"));
+            foreach (var word in new[] { "dela", "gilla", "följa", "inlägg", "ladda upp" })
+            {
+                Assert.DoesNotContain("ex_btn.png", app.Screen);
+                Assert.Contains("[sound] plays " + local + "t1_m7c_", app.Do("tap " + word));
+            }
+            Assert.Contains("ex_btn.png", app.Screen);
+        }
+
+        public void Dispose()
+        {
+            try { server?.Stop(); } catch (ObjectDisposedException) { }
+            File.Delete(zip);
+        }
+
+        [Fact]
+        public void FirstStartDownloadsAndUnzipsTheMediaWithProgress()
+        {
+            StartServer();
+            var app = new AppRun(true);
+            var shown = app.Do("wait 1500", "wait 3000");
+            Assert.Contains("Hämtar media: ", shown);
+            Assert.DoesNotContain("Hämtar media", app.Screen);
+            Assert.True(File.Exists(Path.Combine(AppHead.Storage, "Hej4_Media", "t1_m7_kor.png")));
+            app.Do("tap tema1_ico");
+            Assert.Contains(Path.Combine(AppHead.Storage, "Hej4_Media", "t1_kap1_ico.png"), app.Screen);
+        }
+
+        [Fact]
+        public void FailedDownloadShowsTheMessageAndTryAgainDownloads()
+        {
+            var app = new AppRun(true);
+            app.Do("wait 2500");
+            Assert.Contains("Kunde inte hämta mediafilerna!", app.Screen);
+            StartServer();
+            app.Do("tap Försök igen", "wait 4000");
+            Assert.DoesNotContain("Kunde inte hämta", app.Screen);
+            Assert.DoesNotContain("Försök igen", app.Screen);
+            Assert.True(File.Exists(Path.Combine(AppHead.Storage, "Hej4_Media", "t2_tip_o1.mp3")));
+        }
+    }
+}
