@@ -369,7 +369,9 @@ namespace Phone
 
         /// <summary>The text of the labels inside a view, so a tile can be tapped by its words.</summary>
         static string InnerText(Element element) =>
-            string.Concat(((IElementController)element).LogicalChildren.Select(c => (c is Label l ? " " + LabelText(l) : "") + InnerText(c)));
+            string.Concat(((IElementController)element).LogicalChildren
+                .Where(c => !(c is VisualElement v) || (v.IsVisible && v.Opacity > 0))
+                .Select(c => (c is Label l ? " " + LabelText(l) : "") + InnerText(c)));
 
         void Tap(View view)
         {
