@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Plugin.SimpleAudioPlayer;
@@ -228,6 +229,7 @@ namespace HejSvenska4.Parts
         }
         private void setQuest(){
             wordStack.Children.Clear();
+            okBtn.IsVisible = false;
             corrStr = new List<string>();
             entList = new List<Entry>();
             frameList = new List<Forms9Patch.Frame>();
@@ -299,7 +301,8 @@ namespace HejSvenska4.Parts
 
         void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            
+            // OK shows only when every box holds a letter, and not while help fills them in.
+            okBtn.IsVisible = !helpShown && entList.All(en => en.Text.Length >= 1 && en.Text != "_");
         }
 
         private void playSound(string sUrl)
@@ -325,8 +328,7 @@ namespace HejSvenska4.Parts
 
         void Entry_Completed(object sender, EventArgs e)
         {
-           
-       
+            checkCorrect();
         }
 
         /// <summary>
@@ -413,6 +415,7 @@ namespace HejSvenska4.Parts
         /// </summary>
         private async void helpClicked()
         {
+            helpShown = true;
             okBtn.IsVisible = false;
             for (int i = 0; i < entList.Count;i++ )
             {
@@ -425,7 +428,7 @@ namespace HejSvenska4.Parts
                 entList[i].TextColor = Color.Black;
                 entList[i].Text = "_";
             }
-            okBtn.IsVisible = true;
+            helpShown = false;
         }
 
         async void SoundFinished()
