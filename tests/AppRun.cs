@@ -20,6 +20,9 @@ namespace HejSvenska4.Tests
         {
             Phone = AppHead.Start(android, null);
             Phone.Run(1500);
+            // Under load the theme grid, drawn a second after start, can come later.
+            for (int i = 0; i < 100 && !Phone.Screen().Contains("id=innehall"); i++)
+                Phone.Run(100);
             Screen = Phone.Screen();
             Phone.TakeOutput();
         }
