@@ -104,8 +104,8 @@ namespace HejSvenska4.Parts
 
             MainGrid.BackgroundColor = Globals.colModelBack;
 
-            borderWidth = 5 * scale;
             scale = Globals.getScale();
+            borderWidth = 5 * scale;
             FrameWidth = 90 * scale;
             FrameHeight = 50 * scale;
 
