@@ -17,10 +17,10 @@ namespace HejSvenska4.Host
         /// <summary>The server the media zip is downloaded from (setting HEJ4_MEDIA_SERVER).</summary>
         public static string MediaServer { get; set; } = Environment.GetEnvironmentVariable("HEJ4_MEDIA_SERVER") ?? "http://127.0.0.1:8000/";
 
-        public static HeadlessPhone Start(bool android, TextWriter echo)
+        public static HeadlessPhone Start(bool android, TextWriter echo, double width = 400, double height = 800)
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            var phone = new HeadlessPhone(android, echo);
+            var phone = new HeadlessPhone(android, echo, width, height);
             DependencyService.Register<Utils.IImageResource, ImageResource>();
             if (android)
             {

@@ -16,9 +16,9 @@ namespace HejSvenska4.Tests
         public HeadlessPhone Phone { get; }
         public string Screen { get; private set; }
 
-        public AppRun(bool android = false)
+        public AppRun(bool android = false, double width = 400, double height = 800)
         {
-            Phone = AppHead.Start(android, null);
+            Phone = AppHead.Start(android, null, width, height);
             Phone.Run(1500);
             // Under load the theme grid, drawn a second after start, can come later.
             for (int i = 0; i < 100 && !Phone.Screen().Contains("id=innehall"); i++)

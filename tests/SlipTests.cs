@@ -22,5 +22,19 @@ namespace HejSvenska4.Tests
             Assert.All(words, f => Assert.Equal(5, f.OutlineRadius));
             Assert.All(words, f => Assert.Equal(5, f.Padding.Left));
         }
+
+        [Fact]
+        public void O5TilesStandOneTileWidthAndAGapApartOnALargerScreen()
+        {
+            var app = new AppRun(false, 800, 1600);
+            app.OpenPart(1, 2, 2);
+            app.Do("wait 300");
+            var xs = Views<Forms9Patch.Frame>(app.Phone.TopPage).Where(f => f.BackgroundColor == Globals.colDrag)
+                .Select(f => f.TranslationX).OrderBy(x => x).ToList();
+            Assert.Equal(3, xs.Count);
+            // One tile (105) and a gap of 20, give or take 5, all at scale 2.
+            Assert.InRange(xs[1] - xs[0], 240, 260);
+            Assert.InRange(xs[2] - xs[1], 240, 260);
+        }
     }
 }

@@ -523,7 +523,7 @@ namespace HejSvenska4.Parts
 
 				// Each step is one tile width plus a gap of 20 * scale, jittered by up to 5 *
 				// scale either way.
-				startX = startX + FrameWidth * scale + (rand1.Next((int)(-5 * scale), (int)(5 * scale)) + 20 * scale);
+				startX = startX + FrameWidth + (rand1.Next((int)(-5 * scale), (int)(5 * scale)) + 20 * scale);
 				// Three tiles go on a row. After the tiles at index 2 and 5, a new row starts 50 *
 				// scale lower.
 				if ((i == 2) || (i == 5))
