@@ -80,6 +80,19 @@ namespace HejSvenska4.Tests
             Assert.Contains("ex_btn.png", app.Screen);
         }
 
+        [Fact]
+        public void RightAnswerPlaysTheSentenceFromLocalStorageAndMovesOn()
+        {
+            StartServer();
+            var app = new AppRun(true);
+            app.Do("wait 4500");
+            app.OpenPart(1, 0, 4);
+            var local = Path.Combine(AppHead.Storage, "Hej4_Media") + "/";
+            Assert.Contains("[sound] plays " + local + "t1_o18a_jag_ar_med.mp3", app.Do("tap id=är"));
+            app.Do("wait 500");
+            Assert.Contains("Vi ______ varje måndag.", app.Screen);
+        }
+
         public void Dispose()
         {
             try { server?.Stop(); } catch (ObjectDisposedException) { }

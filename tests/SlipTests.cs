@@ -36,5 +36,16 @@ namespace HejSvenska4.Tests
             Assert.InRange(xs[1] - xs[0], 240, 260);
             Assert.InRange(xs[2] - xs[1], 240, 260);
         }
+
+        [Fact]
+        public void O18aAutoplaysItsSentenceAndPlaysAnAnswersSoundFromTheSounds()
+        {
+            var app = new AppRun();
+            app.OpenPart(1, 0, 3);
+            Globals.mp.NextPart();
+            app.Phone.Run(500);
+            Assert.Contains("[sound] plays Hej4_Media/tema1/snds/t1_o18a_jag_ar_med.mp3", app.Phone.TakeOutput());
+            Assert.Contains("[sound] plays Hej4_Media/tema1/snds/t1_o18a_har.mp3", app.Do("tap id=t1_o18a_har.mp3"));
+        }
     }
 }

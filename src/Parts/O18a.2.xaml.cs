@@ -134,7 +134,7 @@ namespace HejSvenska4.Parts
         void initPart()
         {
 
-            autoplaySound = false;
+            autoplaySound = mainDoc.Element("autoplaySound") != null && mainDoc.Element("autoplaySound").Value == "1";
 
             isPlayingMainSnd = false;
             
@@ -252,14 +252,9 @@ namespace HejSvenska4.Parts
                 {
                     try
                     {
-                        String sndFile = img.ClassId;
-                        if (Globals.isAndroid)
-                        {
-                            sndFile = "Hej4_Media/" + sndFile;
-                        }
                         try
                         {
-                            playSound(sndFile);
+                            playSound(img.ClassId);
                         }
                         catch (Exception ef)
                         {
@@ -398,7 +393,7 @@ namespace HejSvenska4.Parts
             {
                 try
                 {
-                    playSound( mediaUrl + "snds/" + pages[pageCount].PreSnd);
+                    playSound(pages[pageCount].PreSnd);
                 }
                 catch (Exception ef)
                 {
@@ -528,7 +523,7 @@ namespace HejSvenska4.Parts
 
                 try
                 {
-                    playSound(    mediaUrl + "snds/" + pages[pageCount - 1].PreSnd);//sound for adding correct answer
+                    playSound(pages[pageCount - 1].PreSnd);//sound for adding correct answer
 
                 }
                 catch (Exception ef)
@@ -585,10 +580,21 @@ namespace HejSvenska4.Parts
             bb.showNextBtn();
         }
 
+        /// <summary>
+        /// Plays a sound file of the lesson: on Android from local storage through the platform
+        /// service, whose end comes as the "Ended" message, elsewhere from the media URL.
+        /// </summary>
         void playSound(String sUrl)
         {
-            O18aPlayer.Load(sUrl);
-            O18aPlayer.Play();
+            if (Globals.isAndroid)
+            {
+                ipsMV.initPlayers(ifh.GetLocalFilePath("Hej4_Media/" + sUrl));
+            }
+            else
+            {
+                O18aPlayer.Load(mediaUrl + "snds/" + sUrl);
+                O18aPlayer.Play();
+            }
             sndIsPlaying = true;
         }
 

@@ -314,7 +314,7 @@ namespace Phone
         {
             line = line.Trim();
             if (line.Length == 0) return "";
-            if (tappables.Count == 0) Screen();
+            Screen();
             var words = line.Split(new[] { ' ' }, 3);
             int settle = SettleMilliseconds;
             try
