@@ -68,15 +68,17 @@ namespace HejSvenska4.Tests
         {
             StartServer();
             var app = new AppRun(true);
-            app.Do("wait 4500");
+            app.WaitFor("Hämtar media: ");
+            app.WaitFor("Hämtar media: ", false);
             var local = Path.Combine(AppHead.Storage, "Hej4_Media") + "/";
             app.OpenPart(1, 3, 0);
             Assert.Contains("[sound] plays " + local + "t1_tip_m7c.mp3", app.Do("tap sound.png"));
             foreach (var word in new[] { "dela", "gilla", "följa", "inlägg", "ladda upp" })
             {
                 Assert.DoesNotContain("ex_btn.png", app.Screen);
-                Assert.Contains("[sound] plays " + local + "t1_m7c_", app.Do("tap " + word));
+                Assert.Contains("[sound] plays " + local + "t1_m7c_", app.DoUntil("tap " + word, "[sound] plays"));
             }
+            app.WaitFor("ex_btn.png");
             Assert.Contains("ex_btn.png", app.Screen);
         }
 
@@ -85,11 +87,12 @@ namespace HejSvenska4.Tests
         {
             StartServer();
             var app = new AppRun(true);
-            app.Do("wait 4500");
+            app.WaitFor("Hämtar media: ");
+            app.WaitFor("Hämtar media: ", false);
             app.OpenPart(1, 0, 4);
             var local = Path.Combine(AppHead.Storage, "Hej4_Media") + "/";
-            Assert.Contains("[sound] plays " + local + "t1_o18a_jag_ar_med.mp3", app.Do("tap id=är"));
-            app.Do("wait 500");
+            Assert.Contains("[sound] plays " + local + "t1_o18a_jag_ar_med.mp3", app.DoUntil("tap id=är", "[sound] plays"));
+            app.WaitFor("Vi ______ varje måndag.");
             Assert.Contains("Vi ______ varje måndag.", app.Screen);
         }
 
@@ -104,9 +107,7 @@ namespace HejSvenska4.Tests
         {
             StartServer();
             var app = new AppRun(true);
-            var shown = app.Do("wait 1500", "wait 3000");
-            Assert.Contains("Hämtar media: ", shown);
-            Assert.DoesNotContain("Hämtar media", app.Screen);
+            Assert.Contains("Hämtar media: ", app.WaitFor("Hämtar media: ") + app.WaitFor("Hämtar media: ", false));
             Assert.True(File.Exists(Path.Combine(AppHead.Storage, "Hej4_Media", "t1_m7_kor.png")));
             app.Do("tap tema1_ico");
             Assert.Contains(Path.Combine(AppHead.Storage, "Hej4_Media", "t1_kap1_ico.png"), app.Screen);
@@ -116,10 +117,11 @@ namespace HejSvenska4.Tests
         public void FailedDownloadShowsTheMessageAndTryAgainDownloads()
         {
             var app = new AppRun(true);
-            app.Do("wait 2500");
+            app.WaitFor("Kunde inte hämta mediafilerna!");
             Assert.Contains("Kunde inte hämta mediafilerna!", app.Screen);
             StartServer();
-            app.Do("tap Försök igen", "wait 4000");
+            app.Do("tap Försök igen");
+            app.WaitFor("ämta", false);
             Assert.DoesNotContain("Kunde inte hämta", app.Screen);
             Assert.DoesNotContain("Försök igen", app.Screen);
             Assert.True(File.Exists(Path.Combine(AppHead.Storage, "Hej4_Media", "t2_tip_o1.mp3")));

@@ -40,6 +40,30 @@ namespace HejSvenska4.Tests
         }
 
         /// <summary>
+        /// Lets the app run in short steps until the screen shows the text or the time is out;
+        /// returns all that was printed meanwhile.
+        /// </summary>
+        public string WaitFor(string text, bool shown = true, int milliseconds = 6000)
+        {
+            string printed = "";
+            for (int i = 0; i < milliseconds / 100 && Screen.Contains(text) != shown; i++)
+                printed += Do("wait 100");
+            return printed;
+        }
+
+        /// <summary>
+        /// Repeats a command until what it prints holds the text, since a screen ignores taps
+        /// while its sound plays; returns what the last one printed.
+        /// </summary>
+        public string DoUntil(string command, string text)
+        {
+            string printed = "";
+            for (int i = 0; i < 10 && !printed.Contains(text); i++)
+                printed = Do(command);
+            return printed;
+        }
+
+        /// <summary>
         /// Opens a part as a learner does: the theme (1 or 2 of the active ones), the chapter
         /// (0-based) and then MainPage's own NextPart up to the part (0-based).
         /// </summary>
