@@ -45,6 +45,10 @@ namespace Phone
             ScreenHeight = height;
             this.echo = echo;
             mainThread = Thread.CurrentThread;
+            // The main loop may hold a pool thread; with more threads ready, timers (Task.Delay,
+            // the sounds' ends) fire on time instead of waiting for the pool to grow.
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 8), ports);
             context = new LoopContext(this);
             SynchronizationContext.SetSynchronizationContext(context);
             Console.SetOut(new LogWriter(this));
