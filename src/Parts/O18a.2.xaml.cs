@@ -401,9 +401,10 @@ namespace HejSvenska4.Parts
             }
 
             // An image name of two characters or fewer means the page has no picture; the frame is
-            // hidden, and nothing here makes it visible again for later pages.
+            // hidden for that page and shown again for a page with a picture.
             if (pages[pageCount].O18aSubject.Img.Length > 2)
             {
+                imgFr.IsVisible = true;
                 String imgUrl = mediaUrl + "imgs/" + pages[pageCount].O18aSubject.Img;
                 if (Globals.isAndroid)
                 {

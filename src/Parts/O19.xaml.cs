@@ -367,7 +367,7 @@ namespace HejSvenska4.Parts
         void setQuest()
         {
             // A prompt text shorter than two characters hides the text frame and centers the sound
-            // icon, making it a sound-only prompt. The frame stays hidden for later prompts too.
+            // icon, making it a sound-only prompt. A prompt with text lays them out as setPage does.
             if (o19quests[questCount].questStr.Length < 2)
             {
                 fr.WidthRequest = 0;
@@ -377,6 +377,10 @@ namespace HejSvenska4.Parts
             }
             else
             {
+                fr.WidthRequest = -1;
+                fr.IsVisible = true;
+                grSndsIcons.HorizontalOptions = LayoutOptions.End;
+                grSndsIcons.Margin = new Thickness(0, 0, 20 * scaleFactor, 0);
                 lbl.Text = o19quests[questCount].questStr;
             }
             if (autoPlaySnd) {
