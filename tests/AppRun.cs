@@ -1,7 +1,9 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using HejSvenska4.Host;
 using Phone;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -84,6 +86,30 @@ namespace HejSvenska4.Tests
         {
             var line = Phone.Screen().Split('\n').First(l => l.Contains("[") && l.Contains(text));
             return Regex.Match(line, @"\[(\d+)\]").Groups[1].Value;
+        }
+
+        /// <summary>Opens a chapter of theme 1 and shows the screen built from the test's own classSpecs.</summary>
+        public static AppRun Show(System.Func<XElement, Page> screen, string classSpecs)
+        {
+            var app = new AppRun();
+            app.OpenPart(1, 0, 0);
+            Globals.mp.Navigation.PushModalAsync(screen(XElement.Parse("<classSpecs>" + classSpecs + "</classSpecs>")), false);
+            app.Do("wait 300");
+            return app;
+        }
+
+        /// <summary>
+        /// Covers the screen with another page and takes it away again, as when the learner leaves
+        /// the screen and comes back to it; returns the screen then.
+        /// </summary>
+        public string LeaveAndReturn()
+        {
+            Globals.mp.Navigation.PushModalAsync(new ContentPage(), false);
+            Phone.Run(300);
+            Globals.mp.Navigation.PopModalAsync(false);
+            Phone.Run(Phone.SettleMilliseconds);
+            Phone.TakeOutput();
+            return Screen = Phone.Screen();
         }
     }
 }

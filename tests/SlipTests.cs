@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Xml.Linq;
 using Xamarin.Forms;
 using Xunit;
 
@@ -49,20 +48,10 @@ namespace HejSvenska4.Tests
             Assert.Contains("[sound] plays Hej4_Media/tema1/snds/t1_o18a_har.mp3", app.Do("tap id=t1_o18a_har.mp3"));
         }
 
-        /// <summary>Opens a chapter of theme 1 and shows the screen built from the test's own classSpecs.</summary>
-        static AppRun Show(System.Func<XElement, Page> screen, string classSpecs)
-        {
-            var app = new AppRun();
-            app.OpenPart(1, 0, 0);
-            Globals.mp.Navigation.PushModalAsync(screen(XElement.Parse("<classSpecs>" + classSpecs + "</classSpecs>")), false);
-            app.Do("wait 300");
-            return app;
-        }
-
         [Fact]
         public void O18aPageWithAPictureAfterOneWithoutShowsThePicture()
         {
-            var app = Show(s => new Parts.O18a(s),
+            var app = AppRun.Show(s => new Parts.O18a(s),
                 "<page><subject><img>-</img><txt>Vi *** varje måndag.</txt><snd></snd></subject>" +
                 "<object><txt>träffas</txt><snd></snd></object><object><txt>träffat</txt><snd></snd></object></page>" +
                 "<page><subject><img>t1_o18a_forening.png</img><txt>Jag *** med.</txt><snd></snd></subject>" +
@@ -76,7 +65,7 @@ namespace HejSvenska4.Tests
         [Fact]
         public void O19PromptWithTextAfterASoundOnlyOneShowsItsText()
         {
-            var app = Show(s => new Parts.O19(s),
+            var app = AppRun.Show(s => new Parts.O19(s),
                 "<alt><txt>-</txt><snd>t1_o19_fotbollsklubb.mp3</snd><img>t1_o19_fotbollsklubb.png</img></alt>" +
                 "<alt><txt>en sjungande grupp</txt><snd>t1_o19_dansgrupp.mp3</snd><img>t1_o19_dansgrupp.png</img></alt>");
             app.Do("tap id=0");
