@@ -124,5 +124,37 @@ namespace HejSvenska4.Tests
             }
             Assert.Contains(Next, app.Screen);
         }
+
+        [Fact]
+        public void M6ArrowTappedTwiceAndAPageLeftAndShownAgainStillLeadToTheEnd()
+        {
+            var app = new AppRun();
+            Assert.StartsWith("=== M6 ===", app.OpenPart(1, 1, 0));
+            WaitFor(app, "next_127.png");
+            // Left and shown again, the page's sound icon still replays the page to its end.
+            app.LeaveAndReturn();
+            Assert.Contains(Snds + "t1_m6_sida1.mp3", app.Do("tap " + Last(app, "sound.png"), "wait 200"));
+            WaitFor(app, "next_127.png");
+            Assert.Contains("next_127.png", app.Screen);
+            Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Milliseconds = 1000;
+            try
+            {
+                // Two quick taps on the arrow open the last page once.
+                app.Phone.SettleMilliseconds = 100;
+                app.Do("tap next_127.png", "tap next_127.png");
+                app.Phone.SettleMilliseconds = 500;
+                // Left while its sound plays, the page plays again when shown again.
+                app.Do("wait 600");
+                app.LeaveAndReturn();
+                WaitFor(app, Next);
+            }
+            finally
+            {
+                Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Milliseconds = 300;
+                app.Phone.SettleMilliseconds = 500;
+            }
+            Assert.Contains("Label \"Jag läser boken hemma.\"", app.Screen);
+            Assert.Contains(Next, app.Screen);
+        }
     }
 }

@@ -26,9 +26,9 @@ namespace HejSvenska4.Parts
         IPlaySoundMV ipsMV = DependencyService.Get<IPlaySoundMV>();
 
 		/// <summary>
-		/// Builds the page from the lesson XML: an optional tip, the bottom bar, and on Android a
-		/// listener for the native player's "Ended" message. That listener stands in for
-		/// PlaybackEnded, which only the iOS-side player raises here.
+		/// Builds the page from the lesson XML: an optional tip and the bottom bar. OnAppearing adds
+		/// the players and on Android a listener for the native player's "Ended" message. That
+		/// listener stands in for PlaybackEnded, which only the iOS-side player raises here.
 		/// </summary>
 		public M6(XElement specs)
 		{
@@ -55,17 +55,6 @@ namespace HejSvenska4.Parts
 			}
             bb = new BottomBar();
             bb.AddBottomBar(MainGrid, tipBool);
-            if (Globals.isAndroid)
-            {
-                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-                {
-                    if (arg == "Ended")
-                    {
-                        // play off
-                        SoundFinished();
-                    }
-                });
-            }
 			// initPart must run after the bottom bar is added, because its title grid and
 			// next-page button go into MainGrid after it and so sit above it.
 			initPart(specs);
@@ -75,8 +64,6 @@ namespace HejSvenska4.Parts
 		{
 			MainGrid.BackgroundColor = Globals.colModelBack;
 			mainDoc = str;
-			M6player = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-			M6player.PlaybackEnded += OnPlaybackComplete;
 			scale = Globals.getScale();
 			stMain.Margin = new Thickness(0, 65 * scale, 0, 0);
 			pageCount = 0;
@@ -126,6 +113,7 @@ namespace HejSvenska4.Parts
 				// so two overlapping replays cannot start.
 				if (!sndIsPlaying)
 				{
+					sndIsPlaying = true;
 					setPage();
 				}
 			};
@@ -138,8 +126,11 @@ namespace HejSvenska4.Parts
 			var nextPageBtnTap = new TapGestureRecognizer();
 			nextPageBtnTap.Tapped += (s, e) =>
 			{
-				// The next-page button is visible only while pageCount is below the last index, so
-				// this increment never runs past the end of the page list.
+				// The next-page button is visible only while pageCount is below the last index, and
+				// sndIsPlaying keeps a second tap before setPage hides it from counting, so this
+				// increment never runs past the end of the page list.
+				if (sndIsPlaying) return;
+				sndIsPlaying = true;
 				pageCount++;
 				setPage();
 			};
@@ -295,8 +286,8 @@ namespace HejSvenska4.Parts
 
 		void playSound(string snUrl)
 		{
-			// The flag is set before the load, so a failing load leaves it true and the sound icon
-			// stays blocked until a playback-ended event arrives.
+			// The flag is set before the load; a failing load ends the sound at once in the catch,
+			// so the learner can replay the page or go on.
 			sndIsPlaying = true;
 			sndAct.IsVisible = true;
 			try
@@ -315,6 +306,7 @@ namespace HejSvenska4.Parts
 			catch (Exception)
 			{
 				Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+				SoundFinished();
 			}
 		}
 
@@ -351,8 +343,35 @@ namespace HejSvenska4.Parts
 		}
 
 		/// <summary>
-		/// The Android subscription is removed here, so a later "Ended" message does not reach this
-		/// page. The audio player is disposed and any error from that is swallowed.
+		/// Adds the players and the Android subscription each time the page is shown, and plays a
+		/// page again whose sound OnDisappearing cut off.
+		/// </summary>
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			M6player = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+			M6player.PlaybackEnded += OnPlaybackComplete;
+            if (Globals.isAndroid)
+            {
+                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+                {
+                    if (arg == "Ended")
+                    {
+                        // play off
+                        SoundFinished();
+                    }
+                });
+            }
+			if (sndIsPlaying)
+			{
+				setPage();
+			}
+		}
+
+		/// <summary>
+		/// The Android subscription is removed and the Android sound stopped here, so a later
+		/// "Ended" message does not reach this page. The audio player is disposed and any error
+		/// from that is swallowed.
 		/// </summary>
 		protected override void OnDisappearing()
 		{
@@ -360,6 +379,7 @@ namespace HejSvenska4.Parts
             if (Globals.isAndroid)
             {
                 MessagingCenter.Unsubscribe<object, string>(this, "sPlayerMess");
+                ipsMV.StopSound();
             }
 			try
 			{
