@@ -156,5 +156,29 @@ namespace HejSvenska4.Tests
             Assert.Contains("Label \"Jag läser boken hemma.\"", app.Screen);
             Assert.Contains(Next, app.Screen);
         }
+
+        [Fact]
+        public void M7cWordsStillPlayToTheirEndWhenTheScreenIsLeftAndShownAgain()
+        {
+            var app = new AppRun();
+            Assert.StartsWith("=== M7c ===", app.OpenPart(1, 3, 0));
+            app.LeaveAndReturn();
+            Assert.Contains(Snds + "t1_m7c_dela.mp3", app.Do("tap id=0"));
+            WaitFor(app, "border #90C83F id=0");
+            Assert.Contains("border #90C83F id=0", app.Screen);
+            // Left while a word plays, the word plays again when shown again.
+            Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Milliseconds = 1000;
+            try
+            {
+                Assert.Contains(Snds + "t1_m7c_gilla.mp3", app.Do("tap id=1"));
+                app.LeaveAndReturn();
+                WaitFor(app, "border #90C83F id=1");
+            }
+            finally
+            {
+                Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Milliseconds = 300;
+            }
+            Assert.Contains("border #90C83F id=1", app.Screen);
+        }
     }
 }

@@ -78,23 +78,6 @@ namespace HejSvenska4.Parts
 
             mainDoc = specs;
 
-            //Android player gen
-            if (Globals.isAndroid)
-            {
-
-                // On Android, sound plays through the IPlaySoundMV service, so completion arrives
-                // as an "Ended" message instead of the PlaybackEnded event.
-                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-                  {
-                      // this code runs after player has finished playing sound in Android 
-                      if (arg == "Ended")
-                      {
-                          SoundFinished();
-                      }
-                  });
-          
-            }
-
             initPart();
 
         }
@@ -150,9 +133,6 @@ namespace HejSvenska4.Parts
             {
                 pgImgSrc = imgEle.Value;
             }
-
-            M7cplayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-            M7cplayer.PlaybackEnded += OnPlaybackComplete;
 
             activeObject = null;
             m7cobjects = new List<M7cObject>();
@@ -390,8 +370,41 @@ namespace HejSvenska4.Parts
         }
 
         /// <summary>
-        /// Stops the Android message subscription and releases the player when the page leaves. Any
-        /// error while stopping or disposing is swallowed.
+        /// Makes the player and the Android message subscription each time the page is shown, and
+        /// plays again a word whose sound OnDisappearing cut off.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            M7cplayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+            M7cplayer.PlaybackEnded += OnPlaybackComplete;
+
+            //Android player gen
+            if (Globals.isAndroid)
+            {
+
+                // On Android, sound plays through the IPlaySoundMV service, so completion arrives
+                // as an "Ended" message instead of the PlaybackEnded event.
+                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+                  {
+                      // this code runs after player has finished playing sound in Android 
+                      if (arg == "Ended")
+                      {
+                          SoundFinished();
+                      }
+                  });
+          
+            }
+
+            if (sndIsPlaying)
+            {
+                playSound(activeObject.objectId);
+            }
+        }
+
+        /// <summary>
+        /// Stops the Android message subscription and sound and releases the player when the page
+        /// leaves. Any error while stopping or disposing is swallowed.
         /// </summary>
         protected override void OnDisappearing()
         {
@@ -399,6 +412,7 @@ namespace HejSvenska4.Parts
             if (Globals.isAndroid) 
             {
                 MessagingCenter.Unsubscribe<object, string>(this, "sPlayerMess");
+                ipsMV.StopSound();
             }
             try
             {
