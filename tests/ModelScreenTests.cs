@@ -180,5 +180,29 @@ namespace HejSvenska4.Tests
             }
             Assert.Contains("border #90C83F id=1", app.Screen);
         }
+
+        [Fact]
+        public void M7CharacterAndCardsStillPlayToTheirEndWhenTheScreenIsLeftAndShownAgain()
+        {
+            var app = new AppRun();
+            Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Milliseconds = 1000;
+            try
+            {
+                // Left while the character speaks, the character speaks again when shown again.
+                Assert.StartsWith("=== M7 ===", app.OpenPart(1, 4, 1));
+                app.LeaveAndReturn();
+                WaitFor(app, "sound.png");
+                Assert.Contains("sound.png", app.Screen);
+                // Left while a card plays, the card plays again and is marked heard.
+                Assert.Contains(Snds + "t1_m7_simma.mp3", app.Do("tap " + app.Number("id=0")));
+                app.LeaveAndReturn();
+                WaitFor(app, "border #90C83F id=0");
+            }
+            finally
+            {
+                Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Milliseconds = 300;
+            }
+            Assert.Contains("border #90C83F id=0", app.Screen);
+        }
     }
 }

@@ -63,26 +63,6 @@ namespace HejSvenska4.Parts
 
 			mainDoc = specs;
 
-            if (Globals.isAndroid)
-            {
-                // On Android, playback runs through the IPlaySoundMV service, and its end arrives
-                // as an "Ended" message here instead of through M7player.PlaybackEnded. The
-                // charSndPlayed flag picks which handler runs.
-                MessagingCenter.Subscribe<Object, String>(this, "sPlayerMess", (sender, arg) => {
-                    if (arg == "Ended")
-                    {
-                        if (charSndPlayed)
-                        {
-                            SoundFinished2();
-                        }
-                        else
-                        {
-                            SoundFinished();
-                        }
-                    }
-                });
-            }
-
                     initPart();
         }
 
@@ -139,6 +119,7 @@ namespace HejSvenska4.Parts
                             catch (Exception x)
                             {
                                 Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+                                SoundFinished2();
                             }
                         }
                     };
@@ -234,6 +215,7 @@ namespace HejSvenska4.Parts
                 catch (Exception x)
                 {
                     Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+                    SoundFinished2();
                 }
             }
 
@@ -565,11 +547,51 @@ namespace HejSvenska4.Parts
 			
 		}
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (Globals.isAndroid)
+            {
+                // On Android, playback runs through the IPlaySoundMV service, and its end arrives
+                // as an "Ended" message here instead of through M7player.PlaybackEnded. The
+                // charSndPlayed flag picks which handler runs.
+                MessagingCenter.Subscribe<Object, String>(this, "sPlayerMess", (sender, arg) => {
+                    if (arg == "Ended")
+                    {
+                        if (charSndPlayed)
+                        {
+                            SoundFinished2();
+                        }
+                        else
+                        {
+                            SoundFinished();
+                        }
+                    }
+                });
+            }
+            // Back after OnDisappearing released the player: a new one, and the sound it cut off
+            // plays again.
+            if (M7player == null)
+            {
+                M7player = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+                M7player.PlaybackEnded += OnPlaybackComplete;
+                if (sndIsPlaying && charSndPlayed)
+                {
+                    playSound2(mainDoc.Element("char").Element("snd").Value);
+                }
+                else if (sndIsPlaying)
+                {
+                    playSound(activeObject.objectId);
+                }
+            }
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Unsubscribing stops later "Ended" messages from reaching this page after it is gone.
-            if (Globals.isAndroid) { MessagingCenter.Unsubscribe<Object, String>(this, "sPlayerMess"); }
+            // Unsubscribing stops later "Ended" messages from reaching this page after it is gone;
+            // the Android sound stops too.
+            if (Globals.isAndroid) { MessagingCenter.Unsubscribe<Object, String>(this, "sPlayerMess"); ipsMV.StopSound(); }
             // Stopping and disposing may throw if the player is already released, so errors here
             // are ignored.
             try
@@ -577,6 +599,7 @@ namespace HejSvenska4.Parts
                 M7player.Stop();
                 M7player.PlaybackEnded -= OnPlaybackComplete;
                 M7player.Dispose();
+                M7player = null;
             }
             catch (Exception)
             {
