@@ -196,5 +196,22 @@ namespace HejSvenska4.Tests
             Tap(app, "id=True", "bg " + Green);
             AssertEnd(app, 2);
         }
+
+        [Fact]
+        public void O2RightAnswerTappedTwiceCountsOnceAndTapsAfterTheEndAreIgnored()
+        {
+            var app = Open(1, 0, 3, "O2");
+            app.Phone.SettleMilliseconds = 100;
+            app.Do("tap id=True", "tap id=True");
+            app.Phone.SettleMilliseconds = 500;
+            Until(app, p => Last(p).Contains("t1_o2_mote.png"));
+            app.Phone.SettleMilliseconds = 100;
+            app.Do("tap id=True", "tap id=True");
+            app.Phone.SettleMilliseconds = 500;
+            AssertEnd(app, 2);
+            var after = app.Do("tap id=False", "tap id=True", "wait 2500");
+            Assert.DoesNotContain("[error]", after);
+            Assert.DoesNotContain("2fel_1.png", after);
+        }
     }
 }

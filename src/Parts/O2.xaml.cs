@@ -54,6 +54,7 @@ namespace HejSvenska4.Parts {
 
         bool autoPlaySound;
         bool isPlayingCorrSnd;
+        bool answered;
 
         List<Frame> addedAnswers;
 
@@ -111,16 +112,6 @@ namespace HejSvenska4.Parts {
             BackgroundColor = Globals.colOvnBack;
 
             numOfPoints = 0;
-
-            // On Android the sound ends through a "sPlayerMess" message with "Ended" and not
-            // through O2player.PlaybackEnded. The subscription is removed in OnDisappearing.
-            if (Globals.isAndroid) {
-                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) => {
-                    if (arg == "Ended") {
-                        SoundFinished();
-                    }
-                });
-            }
 
             initPart();
         }
@@ -209,8 +200,9 @@ namespace HejSvenska4.Parts {
             tapGestureRecognizer.Tapped += (s, e) =>
             {
                 // Taps are ignored while sndIsPlaying is true. Nothing in this page ever sets it
-                // to true, so this check never blocks a tap.
-                if (!sndIsPlaying) {
+                // to true, so only answered, set by a right answer until the next question is
+                // drawn, blocks a tap.
+                if (!sndIsPlaying && !answered) {
                     Frame theFrame = s as Frame;
                     theFrame.BackgroundColor = Color.Orange;
                     activeFrame = theFrame;
@@ -258,6 +250,7 @@ namespace HejSvenska4.Parts {
             addedAnswers.Clear();
 
             isPlayingCorrSnd = false;
+            answered = false;
 
             // A pre-sound name of two characters or fewer counts as no pre-sound.
             if (pages[pageCount].PreSnd.Length > 2) {
@@ -379,6 +372,7 @@ namespace HejSvenska4.Parts {
         async void checkCorrect() {
 
             if (activeFrame.ClassId == "True") {
+                answered = true;
                 activeFrame.BackgroundColor = Globals.colGreen;
                 pageCount++;
                 numOfPoints++;
@@ -386,7 +380,7 @@ namespace HejSvenska4.Parts {
                 // The correct-answer sound plays only when the page had no pre-sound. The move to
                 // the next question then waits for the sound to end, in SoundFinished. Pages with
                 // a pre-sound move on after a fixed 2 seconds.
-                if (pages[pageCount - 1].PreSnd.Length < 2) {
+                if (pages[pageCount - 1].PreSnd.Length <= 2) {
 
                     isPlayingCorrSnd = true;
 
@@ -413,6 +407,7 @@ namespace HejSvenska4.Parts {
                         }
                         catch (Exception err) {
                             App.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas: " + err.Message, "OK");
+                            SoundFinished();
                         }
                     }
                     catch (Exception) {
@@ -530,6 +525,16 @@ namespace HejSvenska4.Parts {
 
         protected override void OnAppearing() {
             base.OnAppearing();
+            // On Android the sound ends through a "sPlayerMess" message with "Ended" and not
+            // through O2player.PlaybackEnded. The subscription is made each time the page is
+            // shown and removed in OnDisappearing.
+            if (Globals.isAndroid) {
+                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) => {
+                    if (arg == "Ended") {
+                        SoundFinished();
+                    }
+                });
+            }
             // On iOS the grid is inset by the safe area, so the bars keep clear of the notch and
             // the home indicator.
             MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(this.On<iOS>());
