@@ -12,7 +12,7 @@ namespace HejSvenska4
     public class TipHolder
     {
         Plugin.SimpleAudioPlayer.ISimpleAudioPlayer player;
-        Plugin.SimpleAudioPlayer.ISimpleAudioPlayer hintSnd;
+        static Plugin.SimpleAudioPlayer.ISimpleAudioPlayer hintSnd;
         IFileHelper ifh = DependencyService.Get<IFileHelper>();
         IPlaySimpleSound ipSS = DependencyService.Get<IPlaySimpleSound>();
         private Forms9Patch.Label lbl;
@@ -27,9 +27,9 @@ namespace HejSvenska4
             double scale = Globals.getScale();
 
             // Both players are set here, so playSound on other platforms depends on AddTip having
-            // run first.
+            // run first. One hint player serves every tip.
             player = CrossSimpleAudioPlayer.Current;
-            hintSnd = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+            hintSnd ??= CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
 
             Grid grTip = new Grid
             {
