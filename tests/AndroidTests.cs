@@ -126,5 +126,44 @@ namespace HejSvenska4.Tests
             Assert.DoesNotContain("Försök igen", app.Screen);
             Assert.True(File.Exists(Path.Combine(AppHead.Storage, "Hej4_Media", "t2_tip_o1.mp3")));
         }
+
+        [Fact]
+        public void ScreensLeftAndShownAgainStillHearTheEndOfTheirSounds()
+        {
+            StartServer();
+            var app = new AppRun(true);
+            app.WaitFor("Hämtar media: ");
+            app.WaitFor("Hämtar media: ", false);
+            // M7c: a word heard after coming back is marked heard.
+            app.OpenPart(1, 3, 0);
+            app.LeaveAndReturn();
+            app.DoUntil("tap dela", "[sound] plays");
+            app.WaitFor("border #90C83F id=0");
+            Assert.Contains("border #90C83F id=0", app.Screen);
+            // M7: a card heard after coming back is marked heard.
+            app.Do("tap home_btn");
+            app.OpenPart(1, 4, 1);
+            app.WaitFor("sound.png");
+            app.LeaveAndReturn();
+            app.DoUntil("tap " + app.Number("id=0"), "[sound] plays");
+            app.WaitFor("border #90C83F id=0");
+            Assert.Contains("border #90C83F id=0", app.Screen);
+            // M6: the page replayed after coming back shows its arrow again at its end.
+            app.Do("tap home_btn");
+            app.OpenPart(1, 1, 0);
+            app.WaitFor("next_127.png");
+            app.LeaveAndReturn();
+            // The page's own sound icon is the last one.
+            app.Do("tap " + app.Screen.Split('\n').Last(l => l.StartsWith("[") && l.Contains("sound.png")).Split(']')[0].Substring(1), "wait 200");
+            app.WaitFor("next_127.png");
+            Assert.Contains("next_127.png", app.Screen);
+            // O2: the right answer's sound still opens the next question.
+            app.Do("tap home_btn");
+            app.OpenPart(1, 0, 3);
+            app.LeaveAndReturn();
+            app.Do("tap id=True");
+            app.WaitFor("t1_o2_mote.png");
+            Assert.Contains("t1_o2_mote.png", app.Screen);
+        }
     }
 }
