@@ -196,5 +196,24 @@ namespace HejSvenska4.Tests
             Tap(app, "id=True", "bg " + Green);
             AssertEnd(app, 2);
         }
+
+        [Fact]
+        public void O4ScoresEachPageOnceAndHearsItsSoundsAfterReturning()
+        {
+            var app = Open(1, 1, 2, "O4");
+            // Back on the screen, the end of its sound is heard again, so the choices take taps.
+            app.LeaveAndReturn();
+            Tap(app, "sound.png", p => p.Contains("t1_o4_fraga1.mp3"));
+            Tap(app, "id=True", "bg " + Green);
+
+            // Taps during the wait after a right answer count for nothing.
+            var during = app.Do("tap id=True", "tap id=False");
+            Assert.DoesNotContain("[error]", during);
+            Assert.Single(Regex.Matches(Last(during), "poangStreck_Single_Correct.png"));
+            Assert.DoesNotContain("[error]", Until(app, p => Last(p).Contains("\"Var lämnar jag tillbaka boken?\"")));
+            Tap(app, "id=True", "bg " + Green);
+            AssertEnd(app, 2);
+            Assert.DoesNotContain("[error]", app.Do("tap id=False"));
+        }
     }
 }

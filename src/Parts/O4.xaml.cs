@@ -39,6 +39,7 @@ namespace HejSvenska4.Parts
         string vidUrl;
         ISimpleAudioPlayer corrPlayer;
         bool CorrSndPlaying;
+        bool answered;
         TopBar tb = new TopBar();
         BottomBar bb = new BottomBar();
         TipHolder th = new TipHolder();
@@ -102,15 +103,6 @@ namespace HejSvenska4.Parts
             pageCount = 0;
             BackgroundColor = Globals.colOvnBack;
             numOfPoints = 0;
-            if (Globals.isAndroid)
-            {
-                // On Android the end of playback arrives as an "Ended" message rather than through
-                // PlaybackEnded, so it is routed to the same handler.
-                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-                {
-                    if (arg == "Ended") SoundFinished();
-                });
-            }
             initPart();
         }
 
@@ -124,7 +116,6 @@ namespace HejSvenska4.Parts
             sndIsPlaying = false; hasHintVid = false; hasPageImg = false;
             stMain.Margin = new Thickness(0, 60 * scaleFactor, 0, 0);
             player = CrossSimpleAudioPlayer.Current;
-            player.PlaybackEnded += OnPlaybackComplete;
             // Wider screens above 750 get thicker answer borders.
             if (Globals.mainW > 750) { borderWidth = 10; fontSiz = 16; }
             Grid gr = new Grid();
@@ -199,8 +190,10 @@ namespace HejSvenska4.Parts
             tapGestureRecognizer.Tapped += (s, e) =>
             {
                 // Taps on choices are ignored while any prompt sound or post-answer sound is
-                // playing. This keeps the page from advancing twice or being rebuilt mid-sound.
-                if (!sndIsPlaying)
+                // playing, and from a right answer until the next page is drawn (for good after
+                // the last page). This keeps the page from advancing twice or being rebuilt
+                // mid-sound.
+                if (!sndIsPlaying && !answered)
                 {
                     var f = s as Frame;
                     f.BackgroundColor = Color.Orange;
@@ -241,6 +234,7 @@ namespace HejSvenska4.Parts
 
         void setQuest()
         {
+            answered = false;
             questStack.Children.Clear();
             // Text of one character or less gets no text frame. The *R* and *-R* markers become a
             // red font span in the HTML label.
@@ -397,6 +391,7 @@ namespace HejSvenska4.Parts
             if (activeFrame.ClassId == "True")
             {
                 activeFrame.BackgroundColor = Globals.colGreen;
+                answered = true;
                 if (snd != null) snd.IsVisible = false;
                 // pageCount moves to the next page before the delay or the sound. From here on,
                 // the page just answered is pageCount - 1.
@@ -582,6 +577,23 @@ namespace HejSvenska4.Parts
             // The unsubscribe is wrapped so a failure here cannot stop the page from closing.
             try { player.PlaybackEnded -= OnPlaybackComplete; }
             catch { }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // The sound-end handlers that OnDisappearing drops are added again on every
+            // appearance, the first one included.
+            if (Globals.isAndroid)
+            {
+                // On Android the end of playback arrives as an "Ended" message rather than through
+                // PlaybackEnded, so it is routed to the same handler.
+                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+                {
+                    if (arg == "Ended") SoundFinished();
+                });
+            }
+            player.PlaybackEnded += OnPlaybackComplete;
         }
     }
 }
