@@ -215,5 +215,36 @@ namespace HejSvenska4.Tests
             AssertEnd(app, 2);
             Assert.DoesNotContain("[error]", app.Do("tap id=False"));
         }
+
+        const string O4cPages = "<hintVideo>0</hintVideo><playSndAfterCorr>0</playSndAfterCorr>"
+            + "<page><subject><snd>t1_o4c_bok.mp3</snd></subject><object><txt>bok</txt></object><object><txt>bil</txt></object></page>"
+            + "<page><subject><snd>t1_o4c_tidning.mp3</snd></subject><object><txt>tidning</txt></object><object><txt>tid</txt></object></page>";
+
+        [Fact]
+        public void O4cScoresEachPageOnceAndPlaysItsSoundWithTheButtonHidden()
+        {
+            var app = AppRun.Show(s => new Parts.O4c(s), O4cPages);
+            Until(app, p => Last(p).Contains("Interface.sound.png"));
+            // Back on the screen, the end of its sound is heard again, so the choices take taps.
+            app.LeaveAndReturn();
+            Tap(app, "sound.png", p => p.Contains("t1_o4c_bok.mp3"));
+            Tap(app, "id=True", "bg " + Green);
+
+            // Taps during the wait after a right answer count for nothing.
+            var during = app.Do("tap id=True", "tap id=False");
+            Assert.DoesNotContain("[error]", during);
+            Assert.Single(Regex.Matches(Last(during), "poangStreck_Single_Correct.png"));
+            Assert.DoesNotContain("[error]", Until(app, p => Last(p).Contains("\"tidning\"")));
+            Tap(app, "id=True", "bg " + Green);
+            AssertEnd(app, 2);
+            Assert.DoesNotContain("[error]", app.Do("tap sound.png", "tap id=False"));
+
+            // Without the sound button the next page's sound still plays by itself.
+            app = AppRun.Show(s => new Parts.O4c(s), "<hideSnd>1</hideSnd><autoplaySound>1</autoplaySound>" + O4cPages);
+            Tap(app, "id=True", "bg " + Green);
+            var next = Until(app, p => Last(p).Contains("\"tidning\""));
+            Assert.Contains("[sound] plays Hej4_Media/tema1/snds/t1_o4c_tidning.mp3", next);
+            Assert.DoesNotContain("Ljudet saknas", next);
+        }
     }
 }

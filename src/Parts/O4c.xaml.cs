@@ -63,6 +63,7 @@ namespace HejSvenska4.Parts
 
         ISimpleAudioPlayer corrPlayer;
         bool CorrSndPlaying;
+        bool answered;
 
 
         public O4c (XElement specs)
@@ -125,10 +126,11 @@ namespace HejSvenska4.Parts
                 hideSnd = true;
             }
 
+            // Autoplay is on unless the spec sets autoplaySound to something other than "1".
             autoPlaySnd = true;
-            if(specs.Element("autoplaySound") != null && specs.Element("autoplaySound").Value == "1")
+            if(specs.Element("autoplaySound") != null && specs.Element("autoplaySound").Value != "1")
             {
-                autoPlaySnd = true;
+                autoPlaySnd = false;
             }
 
 
@@ -154,20 +156,6 @@ namespace HejSvenska4.Parts
             BackgroundColor = Globals.colOvnBack;
             numOfPoints = 0;
 
-            // Play Sound on Andriod
-            if (Globals.isAndroid)
-            {
-                // On Android, playback end arrives as a MessagingCenter message rather than a
-                // player event.
-                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-                {
-                    if (arg == "Ended")
-                    {
-                        SoundFinished();
-                    }
-                });
-            }
-
             initPart();
         }
 
@@ -189,7 +177,6 @@ namespace HejSvenska4.Parts
             stMain.Margin = new Thickness(0,60 * scaleFactor,0,0);
 
             player = CrossSimpleAudioPlayer.Current;
-            player.PlaybackEnded += new EventHandler(OnPlaybackComplete);
 
             if (Globals.mainW > 750)
             {
@@ -207,8 +194,9 @@ namespace HejSvenska4.Parts
                 sndTap.Tapped += (s, e) =>
                 {
                     // Ignores repeated taps while a sound is already playing, so one playback
-                    // can't be restarted over another.
-                    if (!sndIsPlaying)
+                    // can't be restarted over another, and from a right answer until the next
+                    // question is drawn (for good after the last page).
+                    if (!sndIsPlaying && !answered)
                     {
 
                         string url = mediaUrl + "snds/" + pages[pageCount].Snd;
@@ -300,8 +288,9 @@ namespace HejSvenska4.Parts
             tapGestureRecognizer.Tapped += (s, e) =>
             {
                 // Answer taps are ignored while any sound plays, so the learner hears the prompt
-                // through before choosing.
-                if (!sndIsPlaying)
+                // through before choosing, and from a right answer until the next question is
+                // drawn (for good after the last page), so a page is not scored twice.
+                if (!sndIsPlaying && !answered)
                 {
                     var thisFrame = s as Frame;
                     thisFrame.BackgroundColor = Color.Orange;
@@ -362,6 +351,7 @@ namespace HejSvenska4.Parts
 
         void setQuest()
         {
+            answered = false;
             questStack.Children.Clear();
 
             var aQuest = pages[pageCount].O4QuestObjects;
@@ -572,6 +562,7 @@ namespace HejSvenska4.Parts
             if (activeFrame.ClassId == "True")
             {
                 activeFrame.BackgroundColor = Globals.colGreen;
+                answered = true;
 
                 // pageCount moves on before any delay, so from here the just-answered page is
                 // pageCount - 1. The correct-sound branch below relies on that offset.
@@ -646,7 +637,8 @@ namespace HejSvenska4.Parts
             // A prompt sound clears CorrSndPlaying so its end only restores the play icon and does
             // not move on.
             CorrSndPlaying = false;
-            snd.IsVisible = false;
+            // snd stays null when hideSnd is set, because the sound button is then never built.
+            if (snd != null) snd.IsVisible = false;
 
             if(Globals.isAndroid)
             {
@@ -762,7 +754,7 @@ namespace HejSvenska4.Parts
                 }
             }else {
 
-                snd.IsVisible = true;
+                if (snd != null) snd.IsVisible = true;
                 sndIsPlaying = false;
             }
         }
@@ -790,6 +782,31 @@ namespace HejSvenska4.Parts
             catch (Exception ex)
             {
             }
+        }
+
+        /// <summary>
+        /// Adds back, on every appearance (the first one included), the end-of-sound handlers
+        /// that OnDisappearing drops.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // Play Sound on Andriod
+            if (Globals.isAndroid)
+            {
+                // On Android, playback end arrives as a MessagingCenter message rather than a
+                // player event.
+                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+                {
+                    if (arg == "Ended")
+                    {
+                        SoundFinished();
+                    }
+                });
+            }
+
+            player.PlaybackEnded += new EventHandler(OnPlaybackComplete);
         }
 
     }
