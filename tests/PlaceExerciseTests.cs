@@ -219,5 +219,26 @@ namespace HejSvenska4.Tests
             AssertEnd(app);
             Assert.StartsWith("=== MainPage ===", app.Do("tap ex_btn").Split('\n').First(l => l.StartsWith("===")));
         }
+
+        [Fact]
+        public void O5_ATilePutInAFullGapSendsTheOldTileBack()
+        {
+            var app = Open(1, 2, 2);
+            app.Do("tap id=0");
+            TapHolder(app, "badhuset", Tile);
+            app.Do("tap id=0");
+            TapHolder(app, "leker", Tile);
+            // badhuset is back among the free tiles (white border), so it can go into gap 1.
+            Holder(app, "badhuset", "border #FFFFFF id=");
+
+            app.Do("tap id=1");
+            TapHolder(app, "badhuset", Tile);
+            app.Do("tap id=2");
+            TapHolder(app, "spelar", Tile);
+            app.Do("tap Ok_Knapp");
+            for (int i = 0; i < 3; i++)
+                Assert.Contains("border " + Green + " id=" + i, app.Screen);
+            AssertEnd(app);
+        }
     }
 }

@@ -562,7 +562,8 @@ namespace HejSvenska4.Parts
 			// sits in mainGrid2 and is placed only by translation from the grid's origin.
 			selectedDrag.TranslateTo(selectedDrop.X + dp.dropStack.X + stIntMain.X + mainFrame.X, selectedDrop.TranslationY + dp.dropStack.Y + stIntMain.Y + mainFrame.Y + ofsetFix, 100);
 			// The gap records its tile, and the tile records its gap. sendBackDrag clears both
-			// links.
+			// links. A tile the gap already held is sent back once the new one is in.
+			Forms9Patch.Frame replaced = dp.dragOnObject;
 			dp.dragOnObject = selectedDrag;
 			dg.isOnObject = true;
 			dg.onObject = dp;
@@ -583,10 +584,15 @@ namespace HejSvenska4.Parts
 			selectedDrag = null;
 			selectedDrop = null;
 			unLightDropZones(); unLightDragFrames();
+			if (replaced != null)
+			{
+				sendBackDrag(replaced);
+			}
 		}
 
 		/// <summary>
-		/// This is only reached for tiles that are in a gap, so onObject is set here.
+		/// This is only reached for tiles that are or were in a gap, so onObject is set here. The
+		/// gap is cleared only while it still holds this tile, not one placed there since.
 		/// </summary>
 		void sendBackDrag(Forms9Patch.Frame drObj)
 		{
@@ -594,7 +600,10 @@ namespace HejSvenska4.Parts
 			Double yy = getDragArrObj(drObj.ClassId).origY;
 			drObj.TranslateTo(xx, yy, 100);
 			getDragArrObj(drObj.ClassId).isOnObject = false;
-			getDragArrObj(drObj.ClassId).onObject.dragOnObject = null;
+			if (getDragArrObj(drObj.ClassId).onObject.dragOnObject == drObj)
+			{
+				getDragArrObj(drObj.ClassId).onObject.dragOnObject = null;
+			}
 			drObj.BorderColor = Color.White;
 			drObj.HasShadow = false;
 			selectedDrag = null;
