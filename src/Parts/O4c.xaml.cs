@@ -126,11 +126,10 @@ namespace HejSvenska4.Parts
                 hideSnd = true;
             }
 
-            // Autoplay is on unless the spec sets autoplaySound to something other than "1".
-            autoPlaySnd = true;
-            if(specs.Element("autoplaySound") != null && specs.Element("autoplaySound").Value != "1")
+            autoPlaySnd = false;
+            if(specs.Element("autoplaySound") != null && specs.Element("autoplaySound").Value == "1")
             {
-                autoPlaySnd = false;
+                autoPlaySnd = true;
             }
 
 
