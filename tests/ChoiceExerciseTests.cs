@@ -196,5 +196,19 @@ namespace HejSvenska4.Tests
             Tap(app, "id=True", "bg " + Green);
             AssertEnd(app, 2);
         }
+
+        [Fact]
+        public void O18aTakesNoAnswerAfterTheLastRightOne()
+        {
+            var app = Open(1, 0, 4, "O18a");
+            Tap(app, "id=är", p => Line(p, "id=är").Contains("bg " + Green) || Last(p).Contains("\"Vi ______"));
+            Until(app, p => Last(p).Contains("\"Vi ______ varje måndag.\""));
+            Tap(app, "id=träffas", "bg " + Green);
+            AssertEnd(app, 2);
+            var late = app.Do("tap id=träffat");
+            Assert.DoesNotContain("[error]", late);
+            Assert.Contains("bg " + Green, Line(late, "id=träffas"));
+            Assert.DoesNotContain("bg " + Red, Line(late, "id=träffat"));
+        }
     }
 }

@@ -231,9 +231,9 @@ namespace HejSvenska4.Parts
             tapGestureRecognizer.Tapped += (s, e) =>
             {
                 
-                // Taps are ignored while any sound plays, so a second answer cannot be given
-                // during the correct-answer sound that advances the page.
-                if (!sndIsPlaying)
+                // Taps are ignored while any sound plays and from a right answer until the next
+                // page is drawn (after the last page for good), so a second answer cannot be given.
+                if (!sndIsPlaying && !isPlayingCorrSnd)
                 {
                     var frameS = s as Frame;
                     frameS.BackgroundColor = Color.Orange;
