@@ -210,5 +210,27 @@ namespace HejSvenska4.Tests
             Assert.Contains("bg " + Green, Line(late, "id=träffas"));
             Assert.DoesNotContain("bg " + Red, Line(late, "id=träffat"));
         }
+
+        [Fact]
+        public void O19WaitsOutARightAnswerAndKeepsItsStateOnReturn()
+        {
+            var app = Open(1, 0, 1, "O19");
+            Tap(app, "id=0", "border " + Green);
+            Assert.DoesNotContain("border " + Green, Line(app.Do("tap id=1"), "id=1 "));
+            Until(app, p => Last(p).Contains("Label \"en bokcirkel\""));
+
+            app.LeaveAndReturn();
+            Assert.Equal(3, Regex.Matches(app.Screen, "Frame border \\S+ id=").Count);
+            Assert.Equal(3, Regex.Matches(app.Screen, "poangStreck_Single").Count);
+            Assert.Contains("Label \"en bokcirkel\"", app.Screen);
+
+            Tap(app, "id=1", "border " + Green);
+            Until(app, p => Last(p).Contains("Label \"en dansgrupp\""));
+            Tap(app, "id=2", "border " + Green);
+            var late = app.Do("tap id=0");
+            AssertEnd(app, 3);
+            late += app.Do("tap HelpButton1", "tap sound.png");
+            Assert.DoesNotContain("[error]", late);
+        }
     }
 }

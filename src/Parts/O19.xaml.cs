@@ -57,6 +57,8 @@ namespace HejSvenska4.Parts
 
         bool autoPlaySnd;
         string pgImgSrc;
+        bool answered;
+        bool built;
 
         Grid grSndsIcons;
 
@@ -120,6 +122,8 @@ namespace HejSvenska4.Parts
 
         void initPart()
         {
+            if (built) { return; }
+            built = true;
             BackgroundColor = Globals.colOvnBack;
             scaleFactor = Globals.getScale();
             sndIsPlaying = false;
@@ -157,8 +161,9 @@ namespace HejSvenska4.Parts
             tapGestureRecognizer.Tapped += (s, e) =>
             {
                 // Taps are ignored while a sound plays, so a tile cannot be judged during
-                // playback.
-                if (!sndIsPlaying)
+                // playback, and from a right answer until the next prompt is set or for good after
+                // the last.
+                if (!sndIsPlaying && !answered)
                 {
                     Frame vp = s as Frame;
                     activeFrame = vp;
@@ -231,12 +236,13 @@ namespace HejSvenska4.Parts
             TapGestureRecognizer TapSndRecognizer = new TapGestureRecognizer();
             TapSndRecognizer.Tapped += (s, e) =>
             {
-                // Same guard stops a second playback from starting over the first.
-                if (!sndIsPlaying)
+                // Same guards stop a second playback from starting over the first, and the next
+                // prompt's sound (or none, after the last) from playing before that prompt is set.
+                if (!sndIsPlaying && !answered)
                 {
                     string sOggOuUrl = o19quests[questCount].snd;
                     if (Globals.isAndroid) { sOggOuUrl = "Hej4_Media/" + o19quests[questCount].snd; }
-                    try { playSound(sOggOuUrl); } catch (Exception) { Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                    
+                    try { playSound(sOggOuUrl); } catch (Exception) { snd.IsVisible = true; Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                    
                 }
             };
             sndAct = new Image
@@ -366,6 +372,7 @@ namespace HejSvenska4.Parts
         }
         void setQuest()
         {
+            answered = false;
             // A prompt text shorter than two characters hides the text frame and centers the sound
             // icon, making it a sound-only prompt. A prompt with text lays them out as setPage does.
             if (o19quests[questCount].questStr.Length < 2)
@@ -387,7 +394,7 @@ namespace HejSvenska4.Parts
                 string sOggOuUrl = o19quests[questCount].snd;
                 if (Globals.isAndroid) { sOggOuUrl = "Hej4_Media/" + o19quests[questCount].snd; }
 
-                try { playSound(sOggOuUrl); } catch (Exception) { Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                
+                try { playSound(sOggOuUrl); } catch (Exception) { snd.IsVisible = true; Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                
             }
         }
         /// <summary>
@@ -396,6 +403,7 @@ namespace HejSvenska4.Parts
         /// </summary>
         async void helpClicked()
         {
+            if (answered) { return; }
             for (int i = 0; i < addedBtns.Count; i++)
             {
                 if (addedBtns[i].ClassId != o19quests[questCount].quesId)
@@ -423,6 +431,7 @@ namespace HejSvenska4.Parts
             if (activeFrame.ClassId == o19quests[questCount].quesId)
             {
                 activeFrame.BorderColor = Globals.colGreen;
+                answered = true;
                 numOfPoints++;
                 questCount ++;
                 updatePoints();
@@ -502,8 +511,8 @@ namespace HejSvenska4.Parts
             bb.showNextBtn();
         }
         /// <summary>
-        /// Runs initPart on every appearance, so returning to this page rebuilds the prompts and
-        /// tiles and adds another PlaybackEnded handler.
+        /// Runs initPart on every appearance; it builds the prompts and tiles and adds the
+        /// PlaybackEnded handler on the first only, so returning keeps the learner's progress.
         /// </summary>
         protected override void OnAppearing()
         {
