@@ -232,5 +232,28 @@ namespace HejSvenska4.Tests
             late += app.Do("tap HelpButton1", "tap sound.png");
             Assert.DoesNotContain("[error]", late);
         }
+
+        [Fact]
+        public void O19cWaitsOutARightAnswerAndKeepsItsStateOnReturn()
+        {
+            var app = Open(1, 0, 2, "O19c");
+            Tap(app, "id=0", "border " + Green);
+            Assert.DoesNotContain("border " + Green, Line(app.Do("tap id=1"), "id=1"));
+            Until(app, p => Line(p, "id=0").Contains("border #FFFFFF"));
+
+            app.LeaveAndReturn();
+            Assert.Equal(4, Regex.Matches(app.Screen, "Frame border \\S+ id=").Count);
+            Assert.Equal(4, Regex.Matches(app.Screen, "poangStreck_Single").Count);
+
+            Tap(app, "id=1", "border " + Green);
+            Until(app, p => Line(p, "id=1").Contains("border #FFFFFF"));
+            Tap(app, "id=2", "border " + Green);
+            Until(app, p => Line(p, "id=2").Contains("border #FFFFFF"));
+            Tap(app, "id=3", "border " + Green);
+            var late = app.Do("tap id=0");
+            AssertEnd(app, 4);
+            late += app.Do("tap HelpButton1", "tap sound.png");
+            Assert.DoesNotContain("[error]", late);
+        }
     }
 }

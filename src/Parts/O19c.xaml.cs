@@ -36,6 +36,8 @@ namespace HejSvenska4.Parts
 		double FrameWidth, FrameHeight, HoriMarg, VertMarg, startX, startY, borderWidth;
 		bool autoPlaySnd;
 		string pgImgSrc;
+		bool answered;
+		bool built;
 
 		TopBar tb = new TopBar();
 		BottomBar bb = new BottomBar();
@@ -107,6 +109,8 @@ namespace HejSvenska4.Parts
 
 		void initPart()
 		{
+			if (built) { return; }
+			built = true;
 			BackgroundColor = Globals.colOvnBack;
 			scaleFactor = Globals.getScale();
 
@@ -146,8 +150,9 @@ namespace HejSvenska4.Parts
 			tapGestureRecognizer = new TapGestureRecognizer();
 			tapGestureRecognizer.Tapped += (s, e) => {
 				// Taps are ignored while a sound plays, so an answer cannot be judged during
-				// playback.
-				if(!sndIsPlaying)
+				// playback, and from a right answer until the next question is set or for good
+				// after the last.
+				if(!sndIsPlaying && !answered)
 				{
 					var btnTapped = s as Forms9Patch.Frame;
 					activeFrame = btnTapped;
@@ -219,7 +224,8 @@ namespace HejSvenska4.Parts
             TapGestureRecognizer sndRek = new TapGestureRecognizer();
             sndRek.Tapped += (s, e) =>
             {
-                if (!sndIsPlaying)
+                // The next question's sound (or none, after the last) waits until it is set.
+                if (!sndIsPlaying && !answered)
                 {
                     var snUrl = o19cquests[questCount].snd;
                     // Android resolves a local file under Hej4_Media. Elsewhere playSound builds
@@ -234,6 +240,7 @@ namespace HejSvenska4.Parts
                     }
                     catch (Exception)
                     {
+                        snd.IsVisible = true;
                         Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
                     }
 
@@ -385,6 +392,7 @@ namespace HejSvenska4.Parts
 
 		void setQuest()
 		{
+			answered = false;
 			// questStr is always set empty when items are read, so this branch hides the text
 			// frame and centres the sound icon.
 			if(o19cquests[questCount].questStr.Length < 2)
@@ -411,6 +419,7 @@ namespace HejSvenska4.Parts
 				}
 				catch (Exception)
 				{
+					snd.IsVisible = true;
 					Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
 				}
 			}
@@ -418,6 +427,7 @@ namespace HejSvenska4.Parts
 
 		async void helpClicked()
 		{
+			if (answered) { return; }
 			for (int i = 0; i < addedBtns.Count; i++)
 			{
 				if (addedBtns[i].ClassId != o19cquests[questCount].quesId)
@@ -445,6 +455,7 @@ namespace HejSvenska4.Parts
 			if(activeFrame.ClassId == o19cquests[questCount].quesId)
 			{
 				activeFrame.BorderColor = Globals.colGreen;
+				answered = true;
 				numOfPoints += 1;
 				questCount += 1;
 				updatePoints();
@@ -493,7 +504,7 @@ namespace HejSvenska4.Parts
 				player.Play();
 			}
 			// Set after playback starts, so if loading throws, the flag stays false and taps keep
-			// working. snd stays hidden in that case.
+			// working. The caller's catch shows snd again in that case.
 			sndIsPlaying = true;
 		}
 		private void OnPlaybackComplete(object sender, EventArgs e)
@@ -550,8 +561,8 @@ namespace HejSvenska4.Parts
 			base.OnAppearing();
 			// Pads the page by the iOS safe-area insets so the bars avoid the notch.
 			MainGrid.Margin = On<iOS>().SafeAreaInsets();
-			// Runs on every appearance. Each run re-reads the XML, adds the buttons again and
-			// subscribes PlaybackEnded again.
+			// Runs on every appearance, but reads the XML, adds the buttons and subscribes
+			// PlaybackEnded on the first only, so a return keeps the learner's progress.
 			initPart();
 		}
     }
