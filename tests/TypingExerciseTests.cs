@@ -175,5 +175,25 @@ namespace HejSvenska4.Tests
             Assert.Contains("pokal.png", end);
             Assert.True(app.Screen.Contains("ex_btn.png"), end);
         }
+
+        [Fact]
+        public void O24PlaysItsSoundAfterAReturnAndTakesNoTapOnASolvedPage()
+        {
+            var app = new AppRun();
+            app.OpenPart(1, 4, 3);
+            app.LeaveAndReturn();
+            Assert.Contains("t1_o24_1.mp3", app.Do("tap sound.png"));
+            Until(app, "[1]  Image HejSvenska4.Interface.sound.png");
+            Assert.Contains("[1]  Image HejSvenska4.Interface.sound.png", app.Screen);
+
+            app.Do("tap skriver", "tap kan", "tap gå", "tap Ok_Knapp", "tap Ok_Knapp");
+            Assert.Contains("Label \"skriver\" text #90C83F", app.Screen);
+            Until(app, "\"ses\"");
+            var late = app.Do("tap ses", "tap Ok_Knapp");
+            late += Until(app, "pokal.png");
+            late += app.Do("tap Ok_Knapp", "tap sound.png");
+            Assert.DoesNotContain("[error]", late);
+            Assert.Contains("Label \"ses\" text #90C83F", app.Screen);
+        }
     }
 }

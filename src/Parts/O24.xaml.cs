@@ -48,6 +48,7 @@ namespace HejSvenska4.Parts
 
 		bool correctSndPlayed;
 		bool autoPlaySnd;
+		bool answered;
 
 		StackLayout wordStack;
 
@@ -96,19 +97,6 @@ namespace HejSvenska4.Parts
 			BackgroundColor = Globals.colOvnBack;
 			numOfPoints = 0;
 
-			// On Android, playback runs through IPlaySoundMV, and its end is reported with the
-			// "sPlayerMess" message "Ended" rather than through PlaybackEnded.
-			if (Globals.isAndroid)
-			{
-				MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-				{
-					if (arg == "Ended")
-					{
-						SoundFinished();
-					}
-				}, null);
-			}
-
 			initPart();
 
 
@@ -141,7 +129,6 @@ namespace HejSvenska4.Parts
 
 			sndIsPlaying = false;
 			player = CrossSimpleAudioPlayer.Current;
-			player.PlaybackEnded += OnPlaybackComplete;
 
 			if (!hideSnd)
 			{
@@ -150,8 +137,9 @@ namespace HejSvenska4.Parts
 				tap.Tapped += (s, e) =>
 				{
 					// sndIsPlaying blocks starting a second playback until SoundFinished clears
-					// it.
-					if (!sndIsPlaying)
+					// it. After a right answer pageCount already points at the next page (or past
+					// the last), so the sound waits until that page is set.
+					if (!sndIsPlaying && !answered)
 					{
 						string sUrl = pages[pageCount].Snd;
 						if (Globals.isAndroid)
@@ -167,6 +155,7 @@ namespace HejSvenska4.Parts
 						}
 						catch (System.Exception ex)
 						{
+							snd.IsVisible = true;
 							App.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
 						}
 					}
@@ -267,6 +256,7 @@ namespace HejSvenska4.Parts
 
 		void setQuest()
 		{
+			answered = false;
 			wordStack.Children.Clear();
 			stLines = new List<StackLayout>();
 			labelList = new List<Label>();
@@ -372,6 +362,8 @@ namespace HejSvenska4.Parts
 		/// </summary>
 		void checkCorrect()
 		{
+			// A solved page is not checked again before the next page is set, nor after the last.
+			if (answered) { return; }
 			// Kolla om label är fel, eller rätt.
 			int errCount = 0;
 			for (int i = 0; i < labelList.Count; i++)
@@ -406,6 +398,7 @@ namespace HejSvenska4.Parts
 			}
 			else{
 				// Rätt fråga
+				answered = true;
 				numOfPoints++;
 				pageCount++;
 				tb.updatePoints(numOfPoints, maxPoints);
@@ -465,8 +458,8 @@ namespace HejSvenska4.Parts
 
 		protected override void OnDisappearing(){
 			base.OnDisappearing();
-			// Drops the subscription made in the constructor so a page that has left does not keep
-			// reacting to "Ended" messages.
+			// Drops the subscriptions made in OnAppearing so a page that has left does not keep
+			// reacting to "Ended" messages; OnAppearing makes them again when it returns.
 			if (Globals.isAndroid)
 			{
 				MessagingCenter.Unsubscribe<object, string>(this, "sPlayerMess");
@@ -484,6 +477,19 @@ namespace HejSvenska4.Parts
 		{
 			base.OnAppearing();
 			MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<Xamarin.Forms.PlatformConfiguration.iOS>());
+			player.PlaybackEnded += OnPlaybackComplete;
+			// On Android, playback runs through IPlaySoundMV, and its end is reported with the
+			// "sPlayerMess" message "Ended" rather than through PlaybackEnded.
+			if (Globals.isAndroid)
+			{
+				MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+				{
+					if (arg == "Ended")
+					{
+						SoundFinished();
+					}
+				}, null);
+			}
 		}
 	}
 
