@@ -263,5 +263,64 @@ namespace HejSvenska4.Tests
             Assert.Contains("[sound] plays Hej4_Media/tema1/snds/t1_o4c_tidning.mp3", next);
             Assert.DoesNotContain("Ljudet saknas", next);
         }
+
+        [Fact]
+        public void O18aTakesNoAnswerAfterTheLastRightOne()
+        {
+            var app = Open(1, 0, 4, "O18a");
+            Tap(app, "id=är", p => Line(p, "id=är").Contains("bg " + Green) || Last(p).Contains("\"Vi ______"));
+            Until(app, p => Last(p).Contains("\"Vi ______ varje måndag.\""));
+            Tap(app, "id=träffas", "bg " + Green);
+            AssertEnd(app, 2);
+            var late = app.Do("tap id=träffat");
+            Assert.DoesNotContain("[error]", late);
+            Assert.Contains("bg " + Green, Line(late, "id=träffas"));
+            Assert.DoesNotContain("bg " + Red, Line(late, "id=träffat"));
+        }
+
+        [Fact]
+        public void O19WaitsOutARightAnswerAndKeepsItsStateOnReturn()
+        {
+            var app = Open(1, 0, 1, "O19");
+            Tap(app, "id=0", "border " + Green);
+            Assert.DoesNotContain("border " + Green, Line(app.Do("tap id=1"), "id=1 "));
+            Until(app, p => Last(p).Contains("Label \"en bokcirkel\""));
+
+            app.LeaveAndReturn();
+            Assert.Equal(3, Regex.Matches(app.Screen, "Frame border \\S+ id=").Count);
+            Assert.Equal(3, Regex.Matches(app.Screen, "poangStreck_Single").Count);
+            Assert.Contains("Label \"en bokcirkel\"", app.Screen);
+
+            Tap(app, "id=1", "border " + Green);
+            Until(app, p => Last(p).Contains("Label \"en dansgrupp\""));
+            Tap(app, "id=2", "border " + Green);
+            var late = app.Do("tap id=0");
+            AssertEnd(app, 3);
+            late += app.Do("tap HelpButton1", "tap sound.png");
+            Assert.DoesNotContain("[error]", late);
+        }
+
+        [Fact]
+        public void O19cWaitsOutARightAnswerAndKeepsItsStateOnReturn()
+        {
+            var app = Open(1, 0, 2, "O19c");
+            Tap(app, "id=0", "border " + Green);
+            Assert.DoesNotContain("border " + Green, Line(app.Do("tap id=1"), "id=1"));
+            Until(app, p => Line(p, "id=0").Contains("border #FFFFFF"));
+
+            app.LeaveAndReturn();
+            Assert.Equal(4, Regex.Matches(app.Screen, "Frame border \\S+ id=").Count);
+            Assert.Equal(4, Regex.Matches(app.Screen, "poangStreck_Single").Count);
+
+            Tap(app, "id=1", "border " + Green);
+            Until(app, p => Line(p, "id=1").Contains("border #FFFFFF"));
+            Tap(app, "id=2", "border " + Green);
+            Until(app, p => Line(p, "id=2").Contains("border #FFFFFF"));
+            Tap(app, "id=3", "border " + Green);
+            var late = app.Do("tap id=0");
+            AssertEnd(app, 4);
+            late += app.Do("tap HelpButton1", "tap sound.png");
+            Assert.DoesNotContain("[error]", late);
+        }
     }
 }
