@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace HejSvenska4.Tests
@@ -174,6 +175,45 @@ namespace HejSvenska4.Tests
             end += Until(app, "pokal.png");
             Assert.Contains("pokal.png", end);
             Assert.True(app.Screen.Contains("ex_btn.png"), end);
+        }
+
+        /// <summary>
+        /// O12: a right answer sent again during the pause counts once and moves on one item; a
+        /// missing sound still lets the learner go on page by page; after leaving the screen and
+        /// coming back a right answer still moves on.
+        /// </summary>
+        [Fact]
+        public void O12TakesEachRightAnswerOnceAndMovesOnOneItem()
+        {
+            const string entry = "CustomEntry";
+            var app = new AppRun();
+            app.OpenPart(1, 3, 1);
+            var all = Answer(app, entry, "delar", true) + Answer(app, entry, "delar", true);
+            Assert.Single(Regex.Matches(app.Screen, Point));
+            all += Until(app, "Många följer");
+            Assert.Contains("\"Många följer henne på _____.\"", app.Screen);
+            Assert.DoesNotContain("[error]", all);
+
+            app = AppRun.Show(s => new Parts.O12(s), "<autoplaySound>1</autoplaySound>"
+                + "<page><snd>saknas.mp3</snd><txt>Jag ***delar en bild.</txt></page>"
+                + "<page><snd>t1_o12_2.mp3</snd><txt>Vi ***ses snart.</txt></page>"
+                + "<page><snd>t1_o12_1.mp3</snd><txt>Hon ***tar en bild.</txt></page>");
+            all = Answer(app, entry, "delar", true);
+            Assert.Contains("[alert] Alert: Ljudet saknas", all);
+            all += Until(app, "Vi ___ snart.") + Until(app, "Interface.sound.png");
+            Assert.Contains("plays Hej4_Media/tema1/snds/t1_o12_2.mp3", all);
+            all += Answer(app, entry, "ses", true) + Until(app, "Hon ___ en bild.");
+            all += Answer(app, entry, "tar", true) + Until(app, "pokal.png");
+            Assert.Equal(3, Regex.Matches(app.Screen, Point).Count);
+            Assert.Contains("ex_btn.png", app.Screen);
+            Assert.DoesNotContain("[error]", all);
+
+            app = new AppRun();
+            app.OpenPart(1, 3, 1);
+            app.LeaveAndReturn();
+            Answer(app, entry, "delar", true);
+            Until(app, "Många följer");
+            Assert.Contains("\"Många följer henne på _____.\"", app.Screen);
         }
     }
 }

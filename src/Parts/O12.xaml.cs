@@ -54,6 +54,7 @@ namespace HejSvenska4.Parts
         Image okBtn;
         bool hideSnd;
         bool correctSndPlayed;
+        bool answered;
         bool autoPlaySnd;
         string myFont;
         Frame ImgFrameOuter;
@@ -78,7 +79,6 @@ namespace HejSvenska4.Parts
             bool haveTips = false;
             if (tipEl != null)
             {
-                haveTips = true;
                 string sndUrl = "";
                 XElement tipsnd = specs.Element("tipsound");
                 if (tipsnd != null)
@@ -88,7 +88,7 @@ namespace HejSvenska4.Parts
                 // Tip text of three characters or fewer is treated as no tip.
                 if (tipEl.Value.Length > 3)
                 {
-
+                    haveTips = true;
                     th = new TipHolder();
                     th.AddTip(MainGrid, tipEl.Value, sndUrl);
                 }
@@ -113,11 +113,6 @@ namespace HejSvenska4.Parts
 			if (Globals.isAndroid)
 			{
                 myFont = "Anonymous2";
-				// Android sound completion comes as a message rather than a player event.
-				MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-				{
-					if (arg == "Ended") SoundFinished();
-				});
 			}
 
 
@@ -163,7 +158,6 @@ namespace HejSvenska4.Parts
 
             sndIsPlaying = false;
             player = CrossSimpleAudioPlayer.Current;
-            player.PlaybackEnded += OnPlaybackComplete;
 
             // add ear image
             if (!hideSnd)
@@ -187,6 +181,7 @@ namespace HejSvenska4.Parts
 						catch (Exception)
 						{
 							Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+							this.snd.IsVisible = true;
 						}
 
 					}
@@ -435,6 +430,7 @@ namespace HejSvenska4.Parts
 
         void setQuest()
         {
+            answered = false;
             string tmpTxt = pages[pageCount].StrippedTxt;
             tmpTxt = tmpTxt.Replace("*nl*", "\n");
             mainLbl.HtmlText = tmpTxt;
@@ -469,6 +465,7 @@ namespace HejSvenska4.Parts
 				catch (Exception)
 				{
 					Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+					if (!hideSnd) this.snd.IsVisible = true;
 				}
             }
 
@@ -505,9 +502,12 @@ namespace HejSvenska4.Parts
 
         void checkCorrect()
         {
+            // Once the right answer is given, input is ignored until setQuest draws the next item.
+            if (answered) return;
             // Exact, case-sensitive comparison with the answer.
             if (inTxt.Text == pages[pageCount].QuestTxt)
             {
+                answered = true;
                 // Set before playing, so SoundFinished knows this sound ends a correct answer and
                 // must advance.
                 correctSndPlayed = true;
@@ -523,7 +523,10 @@ namespace HejSvenska4.Parts
 				catch (Exception)
 				{
                     Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
-                    // With no sound there is no end event, so advancing happens here instead.
+                    // With no sound there is no end event, so the ear image comes back and
+                    // advancing happens here instead.
+                    correctSndPlayed = false;
+                    if (!hideSnd) this.snd.IsVisible = true;
                     goNext();
 				}      
                  
@@ -649,7 +652,7 @@ namespace HejSvenska4.Parts
 
         /// <summary>
         /// The player is a shared instance, so its handler and the Android subscription are removed
-        /// to stop events reaching a page that is gone.
+        /// to stop events reaching a page that is not shown; OnAppearing adds them again.
         /// </summary>
         protected override void OnDisappearing()
 		{
@@ -666,6 +669,15 @@ namespace HejSvenska4.Parts
             base.OnAppearing();
             MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<Xamarin.Forms.PlatformConfiguration.iOS>());
 
+            player.PlaybackEnded += OnPlaybackComplete;
+			if (Globals.isAndroid)
+			{
+				// Android sound completion comes as a message rather than a player event.
+				MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+				{
+					if (arg == "Ended") SoundFinished();
+				});
+			}
 			inTxt.Focus();
 
 		}
