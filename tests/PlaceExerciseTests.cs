@@ -219,5 +219,38 @@ namespace HejSvenska4.Tests
             AssertEnd(app);
             Assert.StartsWith("=== MainPage ===", app.Do("tap ex_btn").Split('\n').First(l => l.StartsWith("===")));
         }
+
+        /// <summary>
+        /// O13: taps before the items are loaded do nothing; the right dot tapped twice counts once
+        /// and asks the next word; after the last word the sound button does nothing; after
+        /// leaving the screen and coming back the sound ends and dots are taken again.
+        /// </summary>
+        [Fact]
+        public void O13_CountsEachWordOnceAndKeepsWorkingToTheEnd()
+        {
+            string[] words = { "bänken", "trädet", "cykeln" };
+            var app = Open(1, 2, 0);
+            Globals.mp.NextPart();
+            app.Phone.Run(50);
+            var all = app.Do("tap HelpButton1", "tap sound.png");
+            WaitFor(app, s => s.Contains("dot.png"));
+            string word = Regex.Match(app.Screen, "Label \"([^\"]*)\"").Groups[1].Value;
+            int id = System.Array.IndexOf(words, word);
+            all += app.Do("tap id=" + id, "tap id=" + id);
+            Assert.Equal(1, Points(app));
+            WaitFor(app, s => !WordFrame(app).Contains(Green));
+            Assert.NotEqual(word, Regex.Match(app.Screen, "Label \"([^\"]*)\"").Groups[1].Value);
+            Assert.Equal(1, Points(app));
+            Assert.DoesNotContain("[error]", all);
+
+            app = Open(1, 2, 1);
+            WaitFor(app, s => s.Contains("dot.png"));
+            app.LeaveAndReturn();
+            Assert.Contains("[sound] plays", app.Do("tap sound.png"));
+            WaitFor(app, s => Regex.IsMatch(s, @"\[1\]\s+Image HejSvenska4.Interface.sound.png"));
+            AnswerDots(app, words);
+            AssertEnd(app);
+            Assert.DoesNotContain("[error]", app.Do("tap sound.png"));
+        }
     }
 }

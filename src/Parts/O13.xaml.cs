@@ -20,6 +20,9 @@ namespace HejSvenska4.Parts
         string mediaUrl;
         ISimpleAudioPlayer player;
         bool sndIsPlaying;
+        // True from setQuest until the right dot is tapped, so taps before the items are loaded,
+        // during the wait after a right answer and after the last word are ignored.
+        bool questOpen;
         TopBar tb = new TopBar();
         Label lbl;
         List<O13Item> o13Items;
@@ -72,18 +75,6 @@ namespace HejSvenska4.Parts
             ph.AddPokal(MainGrid);
             mainDoc = specs;
             numOfPoints = 0;
-            if (Globals.isAndroid)
-            {
-                // On Android playback runs through the platform service, which reports its end by
-                // message rather than the shared player's event.
-                Xamarin.Forms.MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-                {
-                    if (arg == "Ended")
-                    {
-                        SoundFinished();
-                    }
-                });
-            }
             initPart();
         }
         private void initPart()
@@ -92,9 +83,6 @@ namespace HejSvenska4.Parts
             scale = Globals.getScale();
             sndIsPlaying = false;
             player = CrossSimpleAudioPlayer.Current;
-            // The handler is removed in OnDisappearing so this page stops getting events from the
-            // shared player.
-            player.PlaybackEnded += OnPlaybackComplete;
             questCount = 0;
             setPage(); 
         }
@@ -138,10 +126,10 @@ namespace HejSvenska4.Parts
             TapGestureRecognizer sndTap = new TapGestureRecognizer();
             sndTap.Tapped += (s, e) =>
             {
-                if (!sndIsPlaying)
+                if (!sndIsPlaying && questOpen)
                 { 
                     // questCount indexes the shuffled list; after the last right answer it equals
-                    // the count, so a tap on the sound then would go out of range.
+                    // the count, which questOpen keeps a tap on the sound from reaching.
                     String sndUrl = o13Items[questCount].snd;
                     if (Globals.isAndroid)
                     {
@@ -156,6 +144,7 @@ namespace HejSvenska4.Parts
                     catch (Exception)
                     {
                         Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+                        snd.IsVisible = true;
                     }
                 }
             };
@@ -321,11 +310,13 @@ namespace HejSvenska4.Parts
             lbl.Text = o13Items[questCount].txt;
             correctItem = o13Items[questCount];
             fr.OutlineColor = Globals.colGray;
+            questOpen = true;
         }        
         async void checkCorrect(Image selOb)
         {
-            // Taps are ignored while a sound plays, so an answer cannot be checked mid-audio.
-            if (!sndIsPlaying)
+            // Taps are ignored while a sound plays, so an answer cannot be checked mid-audio, and
+            // while no question is open.
+            if (!sndIsPlaying && questOpen)
             {
                 String checkId = selOb.ClassId;
                 O13Item currOb = getObj(checkId);
@@ -333,13 +324,14 @@ namespace HejSvenska4.Parts
                 selectedImg.Opacity = 0.4;
                 if (currOb == correctItem)
                 {
+                    questOpen = false;
                     // questCount is both the next question's index and the number of right
                     // answers, so it is passed straight as the score.
                     questCount++; 
                     updatePoints(questCount, o13Items.Count);
                     fr.OutlineColor = Globals.colGreen;
                     // The green outline stays for two seconds before the next word or the trophy;
-                    // taps during this wait are still handled.
+                    // taps during this wait are ignored.
                     await Task.Delay(2000);
                     if (questCount < o13Items.Count)
                     {
@@ -383,7 +375,9 @@ namespace HejSvenska4.Parts
         async void helpClicked()
         {
             // Lights the right dot fully and dims the rest for two seconds, then all go back to
-            // 0.6, which also clears the 0.4 on a tapped dot.
+            // 0.6, which also clears the 0.4 on a tapped dot. Before the items are loaded there is
+            // nothing to light.
+            if (o13Items == null) return;
             for(int i=0; i < o13Items.Count; i++)
             {
                 if (o13Items[i] != correctItem)
@@ -440,7 +434,7 @@ namespace HejSvenska4.Parts
             base.OnDisappearing();
             if (Globals.isAndroid)
             {
-                // Must match the Android-only subscribe in the constructor.
+                // Must match the Android-only subscribe in OnAppearing.
                 Xamarin.Forms.MessagingCenter.Unsubscribe<object, string>(this, "sPlayerMess");
             }
             try
@@ -456,6 +450,21 @@ namespace HejSvenska4.Parts
             base.OnAppearing();
             // Keeps the content inside the iOS safe area.
             MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(this.On<Xamarin.Forms.PlatformConfiguration.iOS>());
+            // OnDisappearing removes both, so this page stops getting sound events while it is
+            // not shown; they are added again on every appearance.
+            player.PlaybackEnded += OnPlaybackComplete;
+            if (Globals.isAndroid)
+            {
+                // On Android playback runs through the platform service, which reports its end by
+                // message rather than the shared player's event.
+                Xamarin.Forms.MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+                {
+                    if (arg == "Ended")
+                    {
+                        SoundFinished();
+                    }
+                });
+            }
         }
     }
     public class O14Page
