@@ -215,5 +215,36 @@ namespace HejSvenska4.Tests
             Until(app, "Många följer");
             Assert.Contains("\"Många följer henne på _____.\"", app.Screen);
         }
+
+        /// <summary>
+        /// O14: Enter again after a right answer counts once and moves on one page; Enter while
+        /// help shows the letter gives no point; after leaving the screen and coming back a right
+        /// answer still moves on.
+        /// </summary>
+        [Fact]
+        public void O14TakesEachRightLetterOnceAndMovesOnOnePage()
+        {
+            const string entry = "Entry";
+            var app = new AppRun();
+            app.OpenPart(1, 3, 2);
+            var all = Answer(app, entry, "d", true) + app.Do("enter " + app.Number(entry));
+            Assert.Single(Regex.Matches(app.Screen, Point));
+            all += Until(app, "Hon tar en");
+            app.Do("tap HelpButton");
+            Assert.Contains("Entry \"b\"", app.Screen);
+            all += app.Do("enter " + app.Number(entry));
+            Assert.Single(Regex.Matches(app.Screen, Point));
+            Until(app, "Entry \"\"");
+            all += Answer(app, entry, "b") + Until(app, "pokal.png");
+            Assert.Equal(2, Regex.Matches(app.Screen, Point).Count);
+            Assert.DoesNotContain("[error]", all);
+
+            app = new AppRun();
+            app.OpenPart(1, 3, 2);
+            app.LeaveAndReturn();
+            Answer(app, entry, "d", true);
+            Until(app, "Hon tar en");
+            Assert.Contains("Label \"Hon tar en \"", app.Screen);
+        }
     }
 }

@@ -47,6 +47,7 @@ public partial class O14 : ContentPage
 	Image okBtn;
 	bool hideSnd;
 	bool correctSndPlayed;
+	bool answered;
 	bool autoPlaySnd;
 	public O14(XElement specs)
 	{
@@ -94,14 +95,6 @@ public partial class O14 : ContentPage
 		BackgroundColor = Globals.colOvnBack;
 		numOfPoints = 0;
 
-		// On Android, playback goes through ipsMV, and its end is reported by the "sPlayerMess"
-		// message "Ended" instead of by PlaybackEnded.
-		if (Globals.isAndroid)
-			MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
-			{
-				if (arg == "Ended") { SoundFinished(); }
-			});
-
 		initPart();
 	}
 
@@ -129,9 +122,6 @@ public partial class O14 : ContentPage
 
 		sndIsPlaying = false;
 		player = CrossSimpleAudioPlayer.Current;
-		// This handler is removed again in OnDisappearing, and that path is only relevant on
-		// platforms other than Android.
-		player.PlaybackEnded += OnPlaybackComplete;
 
 		if (!hideSnd)
 		{
@@ -153,7 +143,7 @@ public partial class O14 : ContentPage
 					}
 
 					try { playSound(sndUrl); }
-					catch (Exception) { Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }
+					catch (Exception) { Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); snd.IsVisible = true; }
 				}
 			};
 
@@ -370,6 +360,7 @@ public partial class O14 : ContentPage
 
 	private void setQuest()
 	{
+		answered = false;
 		mainLbl1.Text = pages[pageCount].Txt1;
 		inTxt.Text = "";
 		mainLbl2.Text = pages[pageCount].Txt2;
@@ -384,7 +375,11 @@ public partial class O14 : ContentPage
 			}
 
 			try { playSound(sndUrl); }
-			catch (Exception) { }
+			catch (Exception)
+			{
+				Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+				if (!hideSnd) snd.IsVisible = true;
+			}
 		}
 	}
 	private async void nextQuest()
@@ -401,11 +396,14 @@ public partial class O14 : ContentPage
 	}
 	private void checkCorrect()
 	{
-		// The OK image stays hidden until the next TextChanged, so an answer cannot be submitted
-		// twice while its sound is still playing.
+		// A right answer is taken once, until setQuest shows the next page, and the letter that
+		// help shows is no answer.
+		if (answered || helpShown) return;
+		// The OK image stays hidden until the next TextChanged.
 		okBtn.IsVisible = false;
 		if (inTxt.Text == pages[pageCount].QuestChar)
 		{
+			answered = true;
 			correctSndPlayed = true;
 			var sndUrl = pages[pageCount].Snd;
 			if (Globals.isAndroid)
@@ -414,7 +412,15 @@ public partial class O14 : ContentPage
 			}
 
 			try { playSound(sndUrl); }
-			catch (Exception) { Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }
+			catch (Exception)
+			{
+				Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+				// With no sound there is no end event, so the button comes back and the page
+				// moves on from here.
+				correctSndPlayed = false;
+				if (!hideSnd) snd.IsVisible = true;
+				goNext();
+			}
 
 			numOfPoints++;
 			tb.updatePoints(numOfPoints, maxPoints);
@@ -521,8 +527,7 @@ public partial class O14 : ContentPage
 			snd.IsVisible = true;
 
 		// A correct answer only advances once its sound has finished, so goNext runs from here
-		// rather than from checkCorrect. If playback never ends, for example because the sound is
-		// missing, the page stays on the same question.
+		// rather than from checkCorrect; only a sound that fails to load moves on from there.
 		if (correctSndPlayed)
 		{
 			correctSndPlayed = false;
@@ -558,6 +563,16 @@ public partial class O14 : ContentPage
 		var d = this.On<iOS>();
         var sai = d.SafeAreaInsets();
 		MainGrid.Margin = sai;
+
+		// OnDisappearing removes both, so they are added again on every appearance. On Android,
+		// playback goes through ipsMV, and its end is reported by the "sPlayerMess" message
+		// "Ended" instead of by PlaybackEnded.
+		player.PlaybackEnded += OnPlaybackComplete;
+		if (Globals.isAndroid)
+			MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) =>
+			{
+				if (arg == "Ended") { SoundFinished(); }
+			});
 	}
 }
 
