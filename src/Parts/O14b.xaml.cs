@@ -38,6 +38,7 @@ namespace HejSvenska4.Parts
         bool hideSnd;
 
         bool correctSndPlayed;
+        bool answered;
         bool autoPlaySnd;
         StackLayout wordStack;
         List<String> corrStr = new List<string>();
@@ -84,18 +85,6 @@ namespace HejSvenska4.Parts
            
             numOfPoints = 0;
 
-            // Android playback goes through IPlaySoundMV, which reports its end by message rather
-            // than through the shared player, so this subscription is what resets the playing
-            // state there.
-            if (Globals.isAndroid)
-            {
-                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) => {
-                    if (arg == "Ended")
-                    {
-                        SoundFinished();
-                    }
-                });
-            }
             initPart();
         }
 
@@ -126,7 +115,6 @@ namespace HejSvenska4.Parts
 
             sndIsPlaying = false;
             player = CrossSimpleAudioPlayer.Current;
-            player.PlaybackEnded += OnPlaybackComplete;
 
             if (!hideSnd)
             {
@@ -134,10 +122,11 @@ namespace HejSvenska4.Parts
                 TapGestureRecognizer tap2 = new TapGestureRecognizer();
                 tap2.Tapped += (s, e) =>
                 {
-                    if (!sndIsPlaying)
+                    if (!sndIsPlaying && !answered)
                     {
-                        // pageCount is used as an index into pages; after the last page it equals
-                        // pages.Count, so a tap on the sound icon then has no page to read.
+                        // pageCount is used as an index into pages; once a page is solved it
+                        // already points at the next one, and after the last page it equals
+                        // pages.Count, so the sound waits until setQuest shows the next page.
                         string tmpUrl = pages[pageCount].Snd;
                         // On Android the path is prefixed with the local media folder and later
                         // resolved to a file by IFileHelper; elsewhere playSound streams it from
@@ -153,6 +142,7 @@ namespace HejSvenska4.Parts
                         catch (Exception eSnd)
                         {
                             Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+                            snd.IsVisible = true;
                         }
                     }
                 };
@@ -228,6 +218,7 @@ namespace HejSvenska4.Parts
             setQuest();
         }
         private void setQuest(){
+            answered = false;
             wordStack.Children.Clear();
             okBtn.IsVisible = false;
             corrStr = new List<string>();
@@ -380,6 +371,9 @@ namespace HejSvenska4.Parts
 
         private void checkCorrect()
         {
+            // A solved page is checked once, until setQuest shows the next one, and the answers
+            // that help shows are not checked.
+            if (answered || helpShown) return;
             int totCount = 0;
             for (int i = 0; i < entList.Count; i++)
             {
@@ -397,6 +391,7 @@ namespace HejSvenska4.Parts
             // page with no blanks counts as fully correct.
             if (totCount == entList.Count)
             {               
+                answered = true;
                 numOfPoints++;
                 pageCount++;
                 tb.updatePoints(numOfPoints,maxPoints);
@@ -409,9 +404,9 @@ namespace HejSvenska4.Parts
         }
 
         /// <summary>
-        /// The answers are shown in silver for two seconds with the OK button hidden, so they
-        /// cannot be submitted as typed input; afterwards every box is reset to "_", also
-        /// discarding the learner's own letters.
+        /// The answers are shown in silver for two seconds with the OK button hidden and Enter
+        /// ignored, so they cannot be submitted as typed input; afterwards every box is reset to
+        /// "_", also discarding the learner's own letters.
         /// </summary>
         private async void helpClicked()
         {
@@ -453,7 +448,7 @@ namespace HejSvenska4.Parts
 
         /// <summary>
         /// Unsubscribing and detaching from the shared player stop this page reacting to sounds
-        /// played after it is left.
+        /// played after it is left; OnAppearing adds both again.
         /// </summary>
         protected override void OnDisappearing()
         {
@@ -474,6 +469,20 @@ namespace HejSvenska4.Parts
         {
             base.OnAppearing();
             MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<Xamarin.Forms.PlatformConfiguration.iOS>());
+            player.PlaybackEnded += OnPlaybackComplete;
+
+            // Android playback goes through IPlaySoundMV, which reports its end by message rather
+            // than through the shared player, so this subscription is what resets the playing
+            // state there.
+            if (Globals.isAndroid)
+            {
+                MessagingCenter.Subscribe<object, string>(this, "sPlayerMess", (sender, arg) => {
+                    if (arg == "Ended")
+                    {
+                        SoundFinished();
+                    }
+                });
+            }
 
 
 
