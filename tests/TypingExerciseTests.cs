@@ -246,5 +246,43 @@ namespace HejSvenska4.Tests
             Until(app, "Hon tar en");
             Assert.Contains("Label \"Hon tar en \"", app.Screen);
         }
+
+        /// <summary>
+        /// O15b: a missing sound moves on one page; typing or tapping the sound while the last
+        /// page's sound plays changes nothing; after leaving the screen and coming back twice a
+        /// right answer still moves on.
+        /// </summary>
+        [Fact]
+        public void O15bMovesOnOnePageAndIgnoresInputAfterTheRightAnswer()
+        {
+            const string editor = "Editor";
+            var app = AppRun.Show(s => new Parts.O15b(s),
+                "<page><snd>saknas.mp3</snd><txt>Hej du.</txt><showTxt>Sida ett</showTxt></page>"
+                + "<page><snd>t1_o15b_2.mp3</snd><txt>Vi ses.</txt><showTxt>Sida två</showTxt></page>"
+                + "<page><snd>t1_o15b_1.mp3</snd><txt>Tack.</txt><showTxt>Sida tre</showTxt></page>");
+            Answer(app, editor, "Hej du.");
+            Until(app, "Sida t");
+            Assert.Contains("\"Sida två\"", app.Screen);
+
+            app = new AppRun();
+            app.OpenPart(1, 4, 2);
+            var all = Answer(app, editor, "Du kan gå med i en kör.") + Until(app, "Skriv hur brevet");
+            all += app.Do("type " + app.Number(editor) + " Hälsningar Sara");
+            app.Phone.SettleMilliseconds = 100;
+            all += app.Do("tap Ok_Knapp");
+            all += app.Do("type " + app.Number(editor) + " Hälsningar", "tap sound.png") + Until(app, "pokal.png");
+            Assert.Contains("ex_btn.png", app.Screen);
+            all += app.Do("tap sound.png");
+            Assert.DoesNotContain("[error]", all);
+            Assert.DoesNotContain("[phone]", all);
+
+            app = new AppRun();
+            app.OpenPart(1, 4, 2);
+            app.LeaveAndReturn();
+            app.LeaveAndReturn();
+            Answer(app, editor, "Du kan gå med i en kör.");
+            Until(app, "Skriv hur brevet");
+            Assert.Contains("\"Skriv hur brevet slutar.\"", app.Screen);
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace HejSvenska4.Parts
 
 		Editor hintEd;
 
-		Image okBtn; bool correctSndPlayed;
+		Image okBtn; bool correctSndPlayed; bool answered;
 
 
 
@@ -58,7 +58,6 @@ namespace HejSvenska4.Parts
 
 			sndIsPlaying = false;
 			player = CrossSimpleAudioPlayer.Current;
-			player.PlaybackEnded += OnPlaybackComplete;
 
 			TapGestureRecognizer tgr2 = new TapGestureRecognizer();
 			tgr2.Tapped += (s, e) => {
@@ -105,19 +104,6 @@ namespace HejSvenska4.Parts
 			//Pokale
 			numOfPoints = 0;
 
-			if (Globals.isAndroid)
-			{
-				// On Android playback runs through IPlaySoundMV, which reports its end with the
-				// "Ended" message rather than PlaybackEnded.
-				MessagingCenter.Subscribe<Object, String>(this, "sPlayerMess", (sender, arg) =>
-				{
-					if (arg == "Ended")
-					{
-						SoundFinished();
-					}
-				});
-			}
-
 
 			XElement el2 = specs.Element("hideSnd");
 			hideSnd = false;
@@ -143,10 +129,7 @@ namespace HejSvenska4.Parts
 			fontSizTxt = 14 * scaleFactor;
 			fontSizInput = 14 * scaleFactor;
 			sndIsPlaying = false;
-			// The constructor has already subscribed this handler, so a finished sound calls
-			// SoundFinished twice; OnDisappearing removes only one subscription.
 			player = CrossSimpleAudioPlayer.Current;
-			player.PlaybackEnded += OnPlaybackComplete;
 
 			Grid hearGr = new Grid();
 
@@ -156,7 +139,9 @@ namespace HejSvenska4.Parts
 				TapGestureRecognizer tgr = new TapGestureRecognizer();
 				tgr.Tapped += (s, e) => {
 
-					if (sndIsPlaying == false)
+					// After a right answer pageCount already points at the next page, or past the
+					// last one, so the sound waits until setQuest shows it.
+					if (sndIsPlaying == false && !answered)
 					{
 						// Android resolves sounds under the Hej4_Media/ folder through the
 						// platform helper; other platforms load mediaUrl + "snds/" + name.
@@ -350,6 +335,7 @@ namespace HejSvenska4.Parts
 		//Set next quest
 		void setQuest()
 		{
+			answered = false;
 			okBtn.IsEnabled = false;
 			okBtn.IsVisible = false;
 			inTxt.Text = "";
@@ -413,6 +399,7 @@ namespace HejSvenska4.Parts
 				// Marks that the sound about to play is the reward for a correct answer;
 				// SoundFinished moves on only when this flag is set.
 				correctSndPlayed = true;
+				answered = true;
 				numOfPoints++;
 				tb.updatePoints(numOfPoints, maxPoints);
 
@@ -431,7 +418,7 @@ namespace HejSvenska4.Parts
 				}
 				catch (Exception e2)
 				{
-					pageCount++;
+					correctSndPlayed = false;
 					goNext();
 				}
 			}
@@ -536,8 +523,10 @@ namespace HejSvenska4.Parts
 			// newline and leaves the text as it is.
 			inTxt.Text = TrimNewLines(inTxt.Text);
 
-			// Compares against the current page, so pageCount must still be a valid index whenever
-			// the text changes.
+			// Compares against the current page, so pageCount must still be a valid index; after a
+			// right answer it already points at the next page, so nothing is compared until
+			// setQuest shows that page.
+			if (answered) return;
 			if (inTxt.Text.Length >= pages[pageCount].QuestTxt.Length)
 			{
 				okBtn.IsVisible = true;
@@ -581,6 +570,20 @@ namespace HejSvenska4.Parts
 		{
 			base.OnAppearing();
 			MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<Xamarin.Forms.PlatformConfiguration.iOS>());
+			// OnDisappearing removes both, so they are added again on every appearance.
+			player.PlaybackEnded += OnPlaybackComplete;
+			if (Globals.isAndroid)
+			{
+				// On Android playback runs through IPlaySoundMV, which reports its end with the
+				// "Ended" message rather than PlaybackEnded.
+				MessagingCenter.Subscribe<Object, String>(this, "sPlayerMess", (sender, arg) =>
+				{
+					if (arg == "Ended")
+					{
+						SoundFinished();
+					}
+				});
+			}
 		}
 	}
 }
