@@ -32,5 +32,24 @@ namespace HejSvenska4.Tests
             Assert.Contains("pokal.png", app.Screen);
             Assert.Contains("ex_btn.png", app.Screen);
         }
+
+        /// <summary>
+        /// O17: taps on help, bubbles and lines while a solved page waits for the next one and
+        /// after the last page do nothing.
+        /// </summary>
+        [Fact]
+        public void TapsAfterASolvedPageDoNothing()
+        {
+            var app = new AppRun();
+            app.OpenPart(1, 1, 1);
+            var all = app.Do("tap Grid id=0", "tap Hej! Var", "tap Grid id=1", "tap De finns", "tap Grid id=2", "tap Tack för",
+                "tap Ok_Knapp", "tap HelpButton", "tap Grid id=0", "tap Tack för");
+            all += app.WaitFor("Vill du följa med");
+            all += app.Do("tap Grid id=0", "tap Vill du", "tap Grid id=1", "tap Ja, gärna", "tap Ok_Knapp");
+            all += app.WaitFor("pokal.png");
+            all += app.Do("tap HelpButton", "tap Grid id=0", "tap Vill du");
+            Assert.Contains("ex_btn.png", app.Screen);
+            Assert.DoesNotContain("[error]", all);
+        }
     }
 }

@@ -29,6 +29,9 @@ public partial class O17 : ContentPage
     int numOfPoints;
     ISimpleAudioPlayer player;
     bool sndIsPlaying;
+    // Set when a page is solved and cleared when setPage draws the next one, so taps in between
+    // and after the last page, when pageCount already points past the solved page, do nothing.
+    bool answered;
     Image sndAct, snd, okBtn;
     Forms9Patch.Frame selectedDrag;
     Grid selectedDrop;
@@ -105,13 +108,10 @@ public partial class O17 : ContentPage
     }
 
     /// <summary>
-    /// Runs on every OnAppearing, so each time the page appears again the playback handler is added
-    /// once more and the buttons and pages are rebuilt.
+    /// Runs on the first OnAppearing only, so the buttons and pages are built once.
     /// </summary>
     void initPart() {
         sndIsPlaying = false;
-        player = CrossSimpleAudioPlayer.Current;
-        player.PlaybackEnded += OnPlaybackComplete;
 
         MainGrid.BackgroundColor = Globals.colOvnBack;
 
@@ -119,7 +119,7 @@ public partial class O17 : ContentPage
         TapGestureRecognizer sndClick = new TapGestureRecognizer();
         sndClick.Tapped += (s, e) => {
             // Taps are ignored while a clip plays; the flag is cleared only by OnPlaybackComplete.
-            if (!sndIsPlaying)
+            if (!sndIsPlaying && !answered)
             {
                 try
                 {
@@ -176,6 +176,7 @@ public partial class O17 : ContentPage
         // bubble, as O5 moves a tile onto a gap.
         dropTap = new TapGestureRecognizer();
         dropTap.Tapped += (s, e) => {
+            if (answered) return;
             if (selectedDrop != null)
             {
                 setBubble(selectedDrop.ClassId, diaChar1Gray, diaChar2Gray);
@@ -187,6 +188,7 @@ public partial class O17 : ContentPage
 
         frameTap = new TapGestureRecognizer();
         frameTap.Tapped += (s, e) => {
+            if (answered) return;
             if (selectedDrag != null)
             {
                 selectedDrag.BorderColor = Color.White;
@@ -262,6 +264,7 @@ public partial class O17 : ContentPage
     /// elements.
     /// </summary>
     void setPage() {
+        answered = false;
         mGrid.Children.Clear();
         selectedDrag = null;
         selectedDrop = null;
@@ -484,6 +487,7 @@ public partial class O17 : ContentPage
         }
         else if (correct == pages[pageCount].dropObjects.Count)
         {
+            answered = true;
             numOfPoints++;
             tb.updatePoints(numOfPoints, pages.Count);
             pageCount++;
@@ -549,6 +553,7 @@ public partial class O17 : ContentPage
     /// Each bubble shows its line for 3 seconds.
     /// </summary>
     async void helpClicked() {
+        if (answered) return;
         List<Label> hints = pages[pageCount].hintLabels;
         hints.ForEach(h => h.IsVisible = true);
         await Task.Delay(3000);
@@ -564,7 +569,17 @@ public partial class O17 : ContentPage
         // The safe-area insets become the margin so no content goes under the notch or home
         // indicator on iOS.
         MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>());
-        initPart();
+        // OnDisappearing removes the handler from the shared player, so it is added again on every
+        // appearance; the exercise is built on the first one only.
+        player = CrossSimpleAudioPlayer.Current;
+        player.PlaybackEnded += OnPlaybackComplete;
+        if (pages == null) initPart();
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        player.PlaybackEnded -= OnPlaybackComplete;
     }
 }
 }
