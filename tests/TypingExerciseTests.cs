@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace HejSvenska4.Tests
@@ -194,6 +195,114 @@ namespace HejSvenska4.Tests
             late += app.Do("tap Ok_Knapp", "tap sound.png");
             Assert.DoesNotContain("[error]", late);
             Assert.Contains("Label \"ses\" text #90C83F", app.Screen);
+        }
+
+        /// <summary>
+        /// O12: a right answer sent again during the pause counts once and moves on one item; a
+        /// missing sound still lets the learner go on page by page; after leaving the screen and
+        /// coming back a right answer still moves on.
+        /// </summary>
+        [Fact]
+        public void O12TakesEachRightAnswerOnceAndMovesOnOneItem()
+        {
+            const string entry = "CustomEntry";
+            var app = new AppRun();
+            app.OpenPart(1, 3, 1);
+            var all = Answer(app, entry, "delar", true) + Answer(app, entry, "delar", true);
+            Assert.Single(Regex.Matches(app.Screen, Point));
+            all += Until(app, "Många följer");
+            Assert.Contains("\"Många följer henne på _____.\"", app.Screen);
+            Assert.DoesNotContain("[error]", all);
+
+            app = AppRun.Show(s => new Parts.O12(s), "<autoplaySound>1</autoplaySound>"
+                + "<page><snd>saknas.mp3</snd><txt>Jag ***delar en bild.</txt></page>"
+                + "<page><snd>t1_o12_2.mp3</snd><txt>Vi ***ses snart.</txt></page>"
+                + "<page><snd>t1_o12_1.mp3</snd><txt>Hon ***tar en bild.</txt></page>");
+            all = Answer(app, entry, "delar", true);
+            Assert.Contains("[alert] Alert: Ljudet saknas", all);
+            all += Until(app, "Vi ___ snart.") + Until(app, "Interface.sound.png");
+            Assert.Contains("plays Hej4_Media/tema1/snds/t1_o12_2.mp3", all);
+            all += Answer(app, entry, "ses", true) + Until(app, "Hon ___ en bild.");
+            all += Answer(app, entry, "tar", true) + Until(app, "pokal.png");
+            Assert.Equal(3, Regex.Matches(app.Screen, Point).Count);
+            Assert.Contains("ex_btn.png", app.Screen);
+            Assert.DoesNotContain("[error]", all);
+
+            app = new AppRun();
+            app.OpenPart(1, 3, 1);
+            app.LeaveAndReturn();
+            Answer(app, entry, "delar", true);
+            Until(app, "Många följer");
+            Assert.Contains("\"Många följer henne på _____.\"", app.Screen);
+        }
+
+        /// <summary>
+        /// O14: Enter again after a right answer counts once and moves on one page; Enter while
+        /// help shows the letter gives no point; after leaving the screen and coming back a right
+        /// answer still moves on.
+        /// </summary>
+        [Fact]
+        public void O14TakesEachRightLetterOnceAndMovesOnOnePage()
+        {
+            const string entry = "Entry";
+            var app = new AppRun();
+            app.OpenPart(1, 3, 2);
+            var all = Answer(app, entry, "d", true) + app.Do("enter " + app.Number(entry));
+            Assert.Single(Regex.Matches(app.Screen, Point));
+            all += Until(app, "Hon tar en");
+            app.Do("tap HelpButton");
+            Assert.Contains("Entry \"b\"", app.Screen);
+            all += app.Do("enter " + app.Number(entry));
+            Assert.Single(Regex.Matches(app.Screen, Point));
+            Until(app, "Entry \"\"");
+            all += Answer(app, entry, "b") + Until(app, "pokal.png");
+            Assert.Equal(2, Regex.Matches(app.Screen, Point).Count);
+            Assert.DoesNotContain("[error]", all);
+
+            app = new AppRun();
+            app.OpenPart(1, 3, 2);
+            app.LeaveAndReturn();
+            Answer(app, entry, "d", true);
+            Until(app, "Hon tar en");
+            Assert.Contains("Label \"Hon tar en \"", app.Screen);
+        }
+
+        /// <summary>
+        /// O15b: a missing sound moves on one page; typing or tapping the sound while the last
+        /// page's sound plays changes nothing; after leaving the screen and coming back twice a
+        /// right answer still moves on.
+        /// </summary>
+        [Fact]
+        public void O15bMovesOnOnePageAndIgnoresInputAfterTheRightAnswer()
+        {
+            const string editor = "Editor";
+            var app = AppRun.Show(s => new Parts.O15b(s),
+                "<page><snd>saknas.mp3</snd><txt>Hej du.</txt><showTxt>Sida ett</showTxt></page>"
+                + "<page><snd>t1_o15b_2.mp3</snd><txt>Vi ses.</txt><showTxt>Sida två</showTxt></page>"
+                + "<page><snd>t1_o15b_1.mp3</snd><txt>Tack.</txt><showTxt>Sida tre</showTxt></page>");
+            Answer(app, editor, "Hej du.");
+            Until(app, "Sida t");
+            Assert.Contains("\"Sida två\"", app.Screen);
+
+            app = new AppRun();
+            app.OpenPart(1, 4, 2);
+            var all = Answer(app, editor, "Du kan gå med i en kör.") + Until(app, "Skriv hur brevet");
+            all += app.Do("type " + app.Number(editor) + " Hälsningar Sara");
+            app.Phone.SettleMilliseconds = 100;
+            all += app.Do("tap Ok_Knapp");
+            all += app.Do("type " + app.Number(editor) + " Hälsningar", "tap sound.png") + Until(app, "pokal.png");
+            Assert.Contains("ex_btn.png", app.Screen);
+            all += app.Do("tap sound.png");
+            Assert.DoesNotContain("[error]", all);
+            Assert.DoesNotContain("[phone]", all);
+
+            app = new AppRun();
+            app.OpenPart(1, 4, 2);
+            app.LeaveAndReturn();
+            app.LeaveAndReturn();
+            Answer(app, editor, "Du kan gå med i en kör.");
+            Until(app, "Skriv hur brevet");
+            Assert.Contains("\"Skriv hur brevet slutar.\"", app.Screen);
         }
     }
 }
