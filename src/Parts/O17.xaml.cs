@@ -108,10 +108,13 @@ public partial class O17 : ContentPage
     }
 
     /// <summary>
-    /// Runs on the first OnAppearing only, so the buttons and pages are built once.
+    /// Runs on the first OnAppearing only, so the buttons, the pages and the playback handler are
+    /// added once.
     /// </summary>
     void initPart() {
         sndIsPlaying = false;
+        player = CrossSimpleAudioPlayer.Current;
+        player.PlaybackEnded += OnPlaybackComplete;
 
         MainGrid.BackgroundColor = Globals.colOvnBack;
 
@@ -569,17 +572,7 @@ public partial class O17 : ContentPage
         // The safe-area insets become the margin so no content goes under the notch or home
         // indicator on iOS.
         MainGrid.Margin = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>());
-        // OnDisappearing removes the handler from the shared player, so it is added again on every
-        // appearance; the exercise is built on the first one only.
-        player = CrossSimpleAudioPlayer.Current;
-        player.PlaybackEnded += OnPlaybackComplete;
         if (pages == null) initPart();
-    }
-
-    protected override void OnDisappearing()
-    {
-        base.OnDisappearing();
-        player.PlaybackEnded -= OnPlaybackComplete;
     }
 }
 }
