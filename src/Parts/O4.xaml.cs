@@ -429,6 +429,8 @@ namespace HejSvenska4.Parts
                     catch (Exception ex)
                     {
                         Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+                        // No sound, so no end comes: the page moves on from here.
+                        SoundFinished();
                     }
                 }
             }

@@ -598,6 +598,8 @@ namespace HejSvenska4.Parts
                         catch (Exception ex)
                         {
                             Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
+                            // No sound, so no end comes: the page moves on from here.
+                            SoundFinished();
                         }
                     
 
@@ -739,7 +741,7 @@ namespace HejSvenska4.Parts
         void SoundFinished()
         {
             // Reaching this branch is the only way to advance after a correct answer when
-            // playSndAfterCorr is set, so a playback that never ends leaves the page stuck.
+            // playSndAfterCorr is set: at the sound's end, or at once when it fails to load.
             if(CorrSndPlaying)
             {
                 sndIsPlaying = false;
