@@ -217,20 +217,27 @@ namespace HejSvenska4.Tests
         [Fact]
         public void O4ScoresEachPageOnceAndHearsItsSoundsAfterReturning()
         {
-            var app = Open(1, 1, 2, "O4");
-            // Back on the screen, the end of its sound is heard again, so the choices take taps.
+            ScoresEachPageOnceAfterAReturn(Open(1, 1, 2, "O4"), "t1_o4_fraga1.mp3", "Var lämnar jag tillbaka boken?", "tap id=False");
+        }
+
+        /// <summary>
+        /// O4 and O4c alike: back on the screen, the end of its sound is heard again, so the
+        /// choices take taps; taps during the wait after a right answer, and after the end, count
+        /// for nothing.
+        /// </summary>
+        static void ScoresEachPageOnceAfterAReturn(AppRun app, string sound, string nextPage, params string[] tapsAfterTheEnd)
+        {
             app.LeaveAndReturn();
-            Tap(app, "sound.png", p => p.Contains("t1_o4_fraga1.mp3"));
+            Tap(app, "sound.png", p => p.Contains(sound));
             Tap(app, "id=True", "bg " + Green);
 
-            // Taps during the wait after a right answer count for nothing.
             var during = app.Do("tap id=True", "tap id=False");
             Assert.DoesNotContain("[error]", during);
             Assert.Single(Regex.Matches(Last(during), "poangStreck_Single_Correct.png"));
-            Assert.DoesNotContain("[error]", Until(app, p => Last(p).Contains("\"Var lämnar jag tillbaka boken?\"")));
+            Assert.DoesNotContain("[error]", Until(app, p => Last(p).Contains("\"" + nextPage + "\"")));
             Tap(app, "id=True", "bg " + Green);
             AssertEnd(app, 2);
-            Assert.DoesNotContain("[error]", app.Do("tap id=False"));
+            Assert.DoesNotContain("[error]", app.Do(tapsAfterTheEnd));
         }
 
         const string O4cPages = "<hintVideo>0</hintVideo><playSndAfterCorr>0</playSndAfterCorr>"
@@ -242,19 +249,7 @@ namespace HejSvenska4.Tests
         {
             var app = AppRun.Show(s => new Parts.O4c(s), O4cPages);
             Until(app, p => Last(p).Contains("Interface.sound.png"));
-            // Back on the screen, the end of its sound is heard again, so the choices take taps.
-            app.LeaveAndReturn();
-            Tap(app, "sound.png", p => p.Contains("t1_o4c_bok.mp3"));
-            Tap(app, "id=True", "bg " + Green);
-
-            // Taps during the wait after a right answer count for nothing.
-            var during = app.Do("tap id=True", "tap id=False");
-            Assert.DoesNotContain("[error]", during);
-            Assert.Single(Regex.Matches(Last(during), "poangStreck_Single_Correct.png"));
-            Assert.DoesNotContain("[error]", Until(app, p => Last(p).Contains("\"tidning\"")));
-            Tap(app, "id=True", "bg " + Green);
-            AssertEnd(app, 2);
-            Assert.DoesNotContain("[error]", app.Do("tap sound.png", "tap id=False"));
+            ScoresEachPageOnceAfterAReturn(app, "t1_o4c_bok.mp3", "tidning", "tap sound.png", "tap id=False");
 
             // Without the sound button the next page's sound still plays by itself.
             app = AppRun.Show(s => new Parts.O4c(s), "<hideSnd>1</hideSnd><autoplaySound>1</autoplaySound>" + O4cPages);
