@@ -46,8 +46,8 @@ namespace HejSvenska4
 
         string platform;
 
-        IDownloader ips;
-        IZipper ips2;
+        IDownloader downloader;
+        IZipper zipper;
         IFileHelper ifh;
 
         string folderName;
@@ -107,7 +107,7 @@ namespace HejSvenska4
             nameLinkClicked.Tapped += (s, e) =>
             {
                 // ClassId carries the mail address that the mailto link uses.
-                var mail = (s as Label).ClassId.ToString();
+                var mail = (s as Label).ClassId;
                 Device.OpenUri(new Uri("mailto:" + mail));
             };
 
@@ -155,7 +155,6 @@ namespace HejSvenska4
             {
                 var src = "";
                 var t_img = s as Image;
-                Tema thisTema = new Tema();
                 Tema t = GetSelectedTema(t_img.ClassId);
                 src = t.src;
                 Globals.backIcon = t.alphaIco;
@@ -203,7 +202,7 @@ namespace HejSvenska4
                 tema.src = a.Element("src").Value;
                 tema.alphaIco = a.Element("alpha_ico").Value;
                 tema.isActive = a.Element("isActive").Value;
-                tema.myId = no.ToString() ?? "";
+                tema.myId = no.ToString();
                 teman.Add(tema);
                 no++;
             }
@@ -272,7 +271,7 @@ namespace HejSvenska4
             gt.Tapped += (s, e) =>
             {
                 // ClassId selects which info page is opened.
-                var s_nr = (s as Label).ClassId.ToString();
+                var s_nr = (s as Label).ClassId;
                 Navigation.PushModalAsync(new InfoPage(s_nr));
             };
             Image info_icon = new Image() { Source = ImageSource.FromResource("HejSvenska4.Interface.info.png") };
@@ -345,8 +344,7 @@ namespace HejSvenska4
         /// </summary>
         public Tema GetSelectedTema(String id)
         {
-            Tema res = new Tema();
-            res = null;
+            Tema res = null;
             for(int i = 0; i < teman.Count; i++)
             {
                 if (id == teman[i].myId)
@@ -363,23 +361,23 @@ namespace HejSvenska4
         /// </summary>
         private List<string> addToList(XDocument doc, string tag)
         {
-            var cars = new List<string>();
-            IEnumerable<XElement> admins =
+            var values = new List<string>();
+            IEnumerable<XElement> elements =
                 from c in doc.Descendants(tag)
                 select c;
 
             
 
-            foreach (var flower in admins)
+            foreach (var element in elements)
             {
-                if(flower.Value!="" && !flower.Value.Contains("interface/"))
+                if(element.Value!="" && !element.Value.Contains("interface/"))
                 {
-                    cars.Add(flower.Value);
+                    values.Add(element.Value);
                 }                
             }
-            var uniqueCars = cars.Distinct().ToList();
+            var uniqueValues = values.Distinct().ToList();
 
-            return uniqueCars;
+            return uniqueValues;
         }
 
         /// <summary>
@@ -405,7 +403,6 @@ namespace HejSvenska4
                 // ClassId is the chapter index. It matches the position in Chaps because both are
                 // filled in the same loop.
                 int no = Int32.Parse((s as Image).ClassId);
-                var type = Chaps[no].Parts[0].class_type;
                 // selectedTotalParts must be set before setPart, because NextPart compares
                 // activePart against it.
                 selectedTotalParts = Chaps[no].Parts.Count;
@@ -450,7 +447,7 @@ namespace HejSvenska4
             Globals.mainFolder = data.Root.Element("main_folder").Value;
 
             
-            if(platform.ToString()=="Android")
+            if(platform=="Android")
             {
                 Globals.mediaUrl = ifh.GetLocalFilePath(folderName ?? "");
                 Globals.mediaUrl = "";
@@ -485,7 +482,6 @@ namespace HejSvenska4
                     ctemp.Parts.Add(ptemp);
                 }
 
-                var chpNam = chap.Element("chp_namn").Value;
                 var chpIco = chap.Element("chp_ico").Value;
                 var chpIcoUrl = "Hej4_Media/" + Globals.mainFolder + "/chp_icons/" + chpIco;
                 // On Android the chapter icon is looked up in local storage under Hej4_Media,
@@ -495,7 +491,7 @@ namespace HejSvenska4
                     chpIcoUrl = ifh.GetLocalFilePath("Hej4_Media/" + chpIco);
                 }
                 Image chps_icons = new Image { Source = chpIcoUrl, Aspect = Aspect.Fill };
-                chps_icons.ClassId = chap_no.ToString() ?? "";
+                chps_icons.ClassId = chap_no.ToString();
                 chps_icons.GestureRecognizers.Add(part_gr);
 
                 chs.Children.Add(chps_icons, co, ro);
@@ -825,8 +821,8 @@ namespace HejSvenska4
         public async void checkAndroidDownload()
         {
             folderName = "Hej4_Media";
-            ips = DependencyService.Get<IDownloader>();
-            ips2 = DependencyService.Get<IZipper>();
+            downloader = DependencyService.Get<IDownloader>();
+            zipper = DependencyService.Get<IZipper>();
             ifh = DependencyService.Get<IFileHelper>();
 
             // Downloads when the media folder is missing, or when it holds fewer files than
@@ -872,7 +868,7 @@ namespace HejSvenska4
             lbl.Text = "Börjar hämta Media";
             await Task.Delay(500);
             // The page is passed in so the downloader can call back into it.
-            ips.DownloadZip(filesUrl, folderName, this);
+            downloader.DownloadZip(filesUrl, folderName, this);
         }
 
         /// <summary>
@@ -881,13 +877,12 @@ namespace HejSvenska4
         /// </summary>
         public async void downloadAgain()
         {
-            var folderNa = "Hej4_Media";
             var filesUrl = @"https://learn.example/Zippar/Hej4_Media.zip";
             btnTryAgain.IsVisible = false;
             lbl.FontSize = 18 * scale;
             lbl.Text = "Börjar hämta Media";
             await Task.Delay(500);
-            ips.DownloadZip(filesUrl, folderNa, this);
+            downloader.DownloadZip(filesUrl, folderName, this);
         }
         void tryAgainClicked(object sender, System.EventArgs args)
         {
@@ -908,7 +903,7 @@ namespace HejSvenska4
             await Task.Delay(1000);
             try
             {
-                ips2.unZipMe(folderName, this);
+                zipper.unZipMe(folderName, this);
                 dlFrame.IsVisible = false;
             }
             catch (Exception e)

@@ -95,7 +95,7 @@ namespace HejSvenska4
 
                 Image bubbleBtn = new Image
                 {
-                    Source = (Xamarin.Forms.ImageSource)Xamarin.Forms.ImageSource.FromResource("HejSvenska4.Interface.sound.png"),
+                    Source = ImageSource.FromResource("HejSvenska4.Interface.sound.png"),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Center,
                     HeightRequest = 70 * scale,
@@ -119,7 +119,6 @@ namespace HejSvenska4
 
         void playSound(String snUrl)
         {
-            String filePath = snUrl;
 
 
             if (Globals.isAndroid)
@@ -133,7 +132,7 @@ namespace HejSvenska4
             }
             else
             {
-                hintSnd.Load(filePath);
+                hintSnd.Load(snUrl);
                 hintSnd.Play();
             }
         }

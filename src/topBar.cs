@@ -138,7 +138,7 @@ namespace HejSvenska4
 
             tipsBtn = new Image
             {
-                Source = (Xamarin.Forms.ImageSource)Xamarin.Forms.ImageSource.FromResource("HejSvenska4.Interface.HelpButton1.png"),
+                Source = ImageSource.FromResource("HejSvenska4.Interface.HelpButton1.png"),
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 HeightRequest = 65 * scale,
