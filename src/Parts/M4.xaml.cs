@@ -56,18 +56,18 @@ namespace HejSvenska4.Parts
             initPart(specs);
         }
 
-        async void initPart(XElement str)
+        async void initPart(XElement specs)
         {
             // The delay runs before Width is read below; without it the page may not be laid out
             // yet and Width can still be -1.
             await Task.Delay(500);
 
-            var vidUrl = mediaUrl + "movies/" + str.Element("mov").Value;
+            var vidUrl = mediaUrl + "movies/" + specs.Element("mov").Value;
             if (Globals.isAndroid)
             {
                 // On Android the movie is played from a local file under Hej4_Media instead of the
                 // media URL.
-                vidUrl = ifh.GetLocalFilePath("Hej4_Media/" + str.Element("mov").Value);
+                vidUrl = ifh.GetLocalFilePath("Hej4_Media/" + specs.Element("mov").Value);
             }
 
             // The tap handler and OnPlaybackComplete keep these two flags in step; an ended movie
@@ -158,7 +158,7 @@ namespace HejSvenska4.Parts
                 // Height keeps the video's aspect ratio at the page width, e.g. wid 960, hei 540
                 // and a width of 480 give 270. A missing or non-numeric element, or a zero width,
                 // leaves the fallback of 540.
-                hh = Convert.ToDouble(str.Element("hei").Value) * Width / Convert.ToDouble(str.Element("wid").Value);
+                hh = Convert.ToDouble(specs.Element("hei").Value) * Width / Convert.ToDouble(specs.Element("wid").Value);
             }
             catch (Exception)
             {

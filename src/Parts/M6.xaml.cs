@@ -60,10 +60,10 @@ namespace HejSvenska4.Parts
 			initPart(specs);
 		}
 
-		void initPart(XElement str)
+		void initPart(XElement specs)
 		{
 			MainGrid.BackgroundColor = Globals.colModelBack;
-			mainDoc = str;
+			mainDoc = specs;
 			scale = Globals.getScale();
 			stMain.Margin = new Thickness(0, 65 * scale, 0, 0);
 			pageCount = 0;
@@ -155,12 +155,12 @@ namespace HejSvenska4.Parts
 			stMain.Children.Clear();
 			MainGrid2.Children.Clear();
 			nextPageBtn.IsVisible = false;
-			string snePath = pages[pageCount].Snd;
+			string sndPath = pages[pageCount].Snd;
             if (Globals.isAndroid)
             {
-                snePath = "Hej4_Media/" + pages[pageCount].Snd;
+                sndPath = "Hej4_Media/" + pages[pageCount].Snd;
             }
-            playSound(snePath);
+            playSound(sndPath);
 			var charStack = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Orientation = StackOrientation.Horizontal, Margin = new Thickness(0, 0, 0, 20 * scale) };
 			// A character name of two characters or fewer means no picture for that side. The page
 			// image below uses a threshold of one instead.

@@ -39,10 +39,10 @@ namespace HejSvenska4.Parts
 
             //Check TIP
             XElement tip = specs.Element("tip");
-            Boolean haveBottomNav = false;
+            Boolean hasTip = false;
             if (tip != null)
             {
-                haveBottomNav = true;
+                hasTip = true;
                 //Check TIP sound
                 String soundUrl = "";
                 XElement tipSound = specs.Element("tipsound");
@@ -59,7 +59,7 @@ namespace HejSvenska4.Parts
 			}
 
             bb = new BottomBar();
-            bb.AddBottomBar(MainGrid, haveBottomNav);
+            bb.AddBottomBar(MainGrid, hasTip);
 
 			mainDoc = specs;
 
@@ -110,7 +110,6 @@ namespace HejSvenska4.Parts
                         if (!sndIsPlaying)
                         {
                             string tSound = mainDoc.Element("char").Element("snd").Value;
-                                tSound = mainDoc.Element("char").Element("snd").Value;
 
                             try
                             {
@@ -204,7 +203,6 @@ namespace HejSvenska4.Parts
                 startY = 110 * scale;
 
                 String tSound2 = mainDoc.Element("char").Element("snd").Value;
-                    tSound2 = mainDoc.Element("char").Element("snd").Value;
 
                 try
                 {
@@ -396,7 +394,7 @@ namespace HejSvenska4.Parts
         void playSound(String sId)
         {
             M7Object ttObj = getObj(sId);
-            ((Forms9Patch.Frame)ttObj.imgFrame).BorderColor = Globals.colOrange;
+            ttObj.imgFrame.BorderColor = Globals.colOrange;
             activeObject = ttObj;
 
             String sndFile = mediaUrl + "snds/" + ttObj.sndUrl;
@@ -469,7 +467,7 @@ namespace HejSvenska4.Parts
         void SoundFinished()
         {
             activeObject.isPlayed = true;
-            ((Forms9Patch.Frame)activeObject.imgFrame).BorderColor = Globals.colGreen;
+            activeObject.imgFrame.BorderColor = Globals.colGreen;
             sndIsPlaying = false;
             int done = 0;
             for (int i = 0; i < m7objects.Count; i++)

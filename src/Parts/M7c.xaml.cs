@@ -53,28 +53,28 @@ namespace HejSvenska4.Parts
             mediaUrl = Globals.mediaUrl;
 
             //Add bottom 
-            XElement ele0 = specs.Element("tip");
-            bool hasBottom = false;
-            if (ele0 != null)
+            XElement tip = specs.Element("tip");
+            bool hasTip = false;
+            if (tip != null)
             {
-                hasBottom = true;
-                string snd1 = "";
-                XElement ele1 = specs.Element("tipsound");
-                if (ele1 != null) 
+                hasTip = true;
+                string soundUrl = "";
+                XElement tipSound = specs.Element("tipsound");
+                if (tipSound != null) 
                 {
-                    snd1 = mediaUrl + "snds/" + ele1.Value;
+                    soundUrl = mediaUrl + "snds/" + tipSound.Value;
                 }
                 // A tip element with text of three characters or fewer still reserves the bottom
                 // area, but no tip is added.
-                if (ele0.Value.Length > 3)
+                if (tip.Value.Length > 3)
                 {
                     th = new TipHolder();
-                    th.AddTip(MainGrid, ele0.Value, snd1);
+                    th.AddTip(MainGrid, tip.Value, soundUrl);
                 }
             }
 
             bb = new BottomBar();
-            bb.AddBottomBar(MainGrid, hasBottom);
+            bb.AddBottomBar(MainGrid, hasTip);
 
             mainDoc = specs;
 
@@ -97,12 +97,11 @@ namespace HejSvenska4.Parts
                 FrameHeight = 45 * scale;
             }
 
-            XElement ele100 = mainDoc.Element("wideBtn");
+            XElement wideBtn = mainDoc.Element("wideBtn");
             wideBtns = false;
-            if (ele100 != null) 
+            if (wideBtn != null) 
             {
-                string val100 = ele100.Value;
-                if (val100 == "1") 
+                if (wideBtn.Value == "1") 
                 {
                     wideBtns = true;
                     FrameWidth = 120 * scale;
@@ -136,20 +135,20 @@ namespace HejSvenska4.Parts
 
             activeObject = null;
             m7cobjects = new List<M7cObject>();
-            int i1 = 0;
+            int count = 0;
 
             //get objects
             foreach (XElement ele in mainDoc.Descendants("alt"))
             {
-                M7cObject pair1 = new M7cObject();
-                pair1.str = ele.Element("txt").Value;
-                pair1.sndUrl = ele.Element("snd").Value;
+                M7cObject m7co = new M7cObject();
+                m7co.str = ele.Element("txt").Value;
+                m7co.sndUrl = ele.Element("snd").Value;
                 // The id is the list index as text. It must match the ClassId given to each frame
                 // so that a tap can find its object through getObj.
-                pair1.objectId = i1.ToString() ?? "";
-                pair1.isPlayed = false;
-                m7cobjects.Add(pair1);
-                i1++;
+                m7co.objectId = count.ToString();
+                m7co.isPlayed = false;
+                m7cobjects.Add(m7co);
+                count++;
             }
 
             objTap = new TapGestureRecognizer();
@@ -171,8 +170,8 @@ namespace HejSvenska4.Parts
         void addGridFrames()
         {
             
-            double ypos = startX;
-            double xpos = startY;
+            double xpos = startX;
+            double ypos = startY;
 
             // The page image is added only when its name is longer than two characters. Android
             // loads it from local storage, other platforms from the media URL.
@@ -213,13 +212,13 @@ namespace HejSvenska4.Parts
                     BorderRadius = (float)borderWidth,
                     OutlineWidth = (float)(5 * scale),
                     HasShadow = false,
-                    Padding = (Xamarin.Forms.Thickness)borderWidth,
+                    Padding = borderWidth,
                     Margin = new Xamarin.Forms.Thickness(0, 0, 0, 0)
                 };
 
                 //Frames text
                 double fsize = getFontSize(m7cobjects[i].str);
-                Xamarin.Forms.Label hpLblT = new Xamarin.Forms.Label
+                Xamarin.Forms.Label txtLbl = new Xamarin.Forms.Label
                 {
                     Margin = 5 * scale,
                     Text = m7cobjects[i].str,
@@ -230,26 +229,26 @@ namespace HejSvenska4.Parts
                     FontFamily = Globals.mainFont
                 };
 
-                mframe.Content = hpLblT as Xamarin.Forms.View;
+                mframe.Content = txtLbl;
                 MainGrid.Children.Add(mframe);
 
                 //Translate to grid position
-                mframe.TranslateTo(ypos, xpos, 0);
+                mframe.TranslateTo(xpos, ypos, 0);
                 // Same index string as objectId, which lets the tap handler map this frame back to
                 // its item.
-                mframe.ClassId = i.ToString() ?? "";
+                mframe.ClassId = i.ToString();
                 mframe.GestureRecognizers.Add(objTap);
 
-                ypos += FrameWidth + HoriMarg;
+                xpos += FrameWidth + HoriMarg;
 
                 // Wraps to a new row after every third button, giving three columns, for indexes
                 // up to 29.
                 if (i == 2 || i == 5 || i == 8 || i == 11 || i == 14 || i == 17 || i == 20 || i == 23 || i == 26 || i == 29)
                 {
-                    ypos = startX;
+                    xpos = startX;
                     // Each row sits one frame height, plus one scaled unit, plus the vertical
                     // margin lower. At scale 1 that is 50 + 1 + 10 = 61.
-                    xpos += FrameHeight + (1 * scale) + VertMarg;
+                    ypos += FrameHeight + (1 * scale) + VertMarg;
                 }
 
                 m7cobjects[i].imgFrame = mframe;
@@ -324,18 +323,18 @@ namespace HejSvenska4.Parts
             activeObject.imgFrame.BorderColor = Globals.colGreen;
             sndIsPlaying = false;
 
-            int t1 = 0;
+            int done = 0;
             for (int i = 0; i < m7cobjects.Count; i++)
             {
                 if (m7cobjects[i].isPlayed)
                 {
-                    t1++;
+                    done++;
                 }
             }
 
             // The next button is shown once every word has been heard. Replaying a word afterwards
             // meets this again and calls showNextEx again.
-            if (t1 >= m7cobjects.Count)
+            if (done >= m7cobjects.Count)
             {
                 //last task
                 showNextEx();

@@ -33,10 +33,10 @@ namespace HejSvenska4.Parts
             mediaUrl = Globals.mediaUrl;
 
             XElement tip = specs.Element("tip");
-            Boolean haveBottomNav = false;
+            Boolean hasTip = false;
             if (tip != null)
             {
-                haveBottomNav = true;
+                hasTip = true;
                 String soundUrl = "";
                 XElement tipSound = specs.Element("tipsound");
                 if (tipSound != null)
@@ -52,7 +52,7 @@ namespace HejSvenska4.Parts
             }
 
             bb = new BottomBar();
-            bb.AddBottomBar(MainGrid, haveBottomNav);
+            bb.AddBottomBar(MainGrid, hasTip);
 
             mainDoc = specs;
 
