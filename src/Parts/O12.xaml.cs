@@ -303,7 +303,7 @@ namespace HejSvenska4.Parts
             
             inTxt.TextChanged += Entry_TextChanged;
             
-			inTxt.Completed += new EventHandler(Entry_Completed);
+			inTxt.Completed += Entry_Completed;
 			inTxt.IsSpellCheckEnabled = false;
 			inTxt.IsTextPredictionEnabled = false;
 			inTxt.Keyboard = Keyboard.Create(KeyboardFlags.None);

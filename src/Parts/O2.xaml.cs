@@ -164,9 +164,9 @@ namespace HejSvenska4.Parts {
                     tmpPage.PreSnd = page.Element("subject").Element("snd").Value;
                 }
 
-                XElement isCorrSnd = page.Element("corrSnd");
-                if (isCorrSnd != null) {
-                    tmpPage.CorrSnd = isCorrSnd.Value;
+                XElement corrSnd = page.Element("corrSnd");
+                if (corrSnd != null) {
+                    tmpPage.CorrSnd = corrSnd.Value;
                 }
 
                 tmpPage.O2Objects = new List<O2Object>();
@@ -286,7 +286,7 @@ namespace HejSvenska4.Parts {
                 OutlineRadius = (float)(10 * scaleFactor),
                 OutlineWidth = (float)(10 * scaleFactor),
                 HorizontalOptions = LayoutOptions.Center,
-                Padding = (Thickness)(12 * scaleFactor),
+                Padding = 12 * scaleFactor,
                 Margin = new Thickness(0, 0, 0, 30 * scaleFactor),
                 Content = img,
             };
@@ -322,7 +322,7 @@ namespace HejSvenska4.Parts {
                     Margin = new Thickness(borderWidth, borderWidth, borderWidth, borderWidth),
                     CornerRadius = 8,
                     HasShadow = false,
-                    Padding = (Thickness)(10 * scaleFactor)
+                    Padding = 10 * scaleFactor
                 };
                 double txtSiz = getFontSize(holdO2Objects[i].Txt);
 

@@ -53,8 +53,8 @@ namespace HejSvenska4.Parts
             InitializeComponent();
             On<iOS>().SetUseSafeArea(true);
             mediaUrl = Globals.mediaUrl;
-            TapGestureRecognizer tapGestureRecognizer1 = new TapGestureRecognizer();
-            tapGestureRecognizer1.Tapped += (s, e) =>
+            TapGestureRecognizer hTap = new TapGestureRecognizer();
+            hTap.Tapped += (s, e) =>
             {
                 helpClicked();
             };
@@ -67,19 +67,19 @@ namespace HejSvenska4.Parts
             if (tip != null)
             {
                 hasTip = true;
-                string ss = "";
+                string tipSnd = "";
                 XElement tipsound = specs.Element("tipsound");
-                if (tipsound != null) ss = mediaUrl + "snds/" + tipsound.Value;
+                if (tipsound != null) tipSnd = mediaUrl + "snds/" + tipsound.Value;
                 // A tip with three or fewer characters adds no tip holder, but hasTip stays true
                 // for the bottom bar.
                 if (tip.Value.Length > 3)
                 {
                     th = new TipHolder();
-                    th.AddTip(MainGrid, tip.Value, ss);
+                    th.AddTip(MainGrid, tip.Value, tipSnd);
                 }
             }
             tb.AddTopBar(MainGrid);
-            tb.tipsBtn.GestureRecognizers.Add(tapGestureRecognizer1);
+            tb.tipsBtn.GestureRecognizers.Add(hTap);
             XElement xhideSnd = specs.Element("hideSnd");
             hideSnd = false;
             // This reads "1" only. Any other value, or a missing element, keeps the sound button
@@ -122,20 +122,20 @@ namespace HejSvenska4.Parts
             gr.Margin = new Thickness(0, 20 * scaleFactor, 0, 0);
             if (!hideSnd)
             {
-                TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
-                tapGestureRecognizer2.Tapped += (s, e) => {
+                TapGestureRecognizer sndTap = new TapGestureRecognizer();
+                sndTap.Tapped += (s, e) => {
                     if (!sndIsPlaying)
                     {
-                        string ss = mediaUrl + "snds/" + pages[pageCount].Snd;
+                        string sPath = mediaUrl + "snds/" + pages[pageCount].Snd;
                         // On Android the path stays relative here. playSound resolves it through
                         // the file helper.
                         if (Globals.isAndroid)
                         {
-                            ss = "Hej4_Media/" + pages[pageCount].Snd;
+                            sPath = "Hej4_Media/" + pages[pageCount].Snd;
                         }
                         try
                         {
-                            playSound(ss);
+                            playSound(sPath);
                         }
                         catch (Exception ex)
                         {
@@ -162,7 +162,7 @@ namespace HejSvenska4.Parts
                 };
                 gr.Children.Add(sndAct); gr.Children.Add(snd);
                 stMain.Children.Add(gr);
-                snd.GestureRecognizers.Add(tapGestureRecognizer2);
+                snd.GestureRecognizers.Add(sndTap);
             } else stMain.Margin = new Thickness(0, 100 * scaleFactor, 0, 0);
             questStack = new StackLayout { Margin = new Thickness(15 * scaleFactor, 0, 15 * scaleFactor, 0), VerticalOptions = LayoutOptions.FillAndExpand };
             stMain.Children.Add(questStack);
@@ -257,29 +257,28 @@ namespace HejSvenska4.Parts
                 f.Content = sl;
                 questStack.Children.Add(f);
             }
-            List<O4QuestObject> samp = pages[pageCount].O4QuestObjects;
+            List<O4QuestObject> aQuest = pages[pageCount].O4QuestObjects;
             Random rnd = new Random();
-            int n = samp.Count;
             // This is an in-place Fisher-Yates shuffle of the page's own list. The stored order
             // changes on every call, so a redrawn page shows a fresh order. Zero or one choices
             // leave the loop body unrun.
-            for (int i = samp.Count - 1; i > 0; i--)
+            for (int i = aQuest.Count - 1; i > 0; i--)
             {
                 int k = rnd.Next(i + 1);
-                var value = samp[k];
-                samp[k] = samp[i];
-                samp[i] = value;
+                var value = aQuest[k];
+                aQuest[k] = aQuest[i];
+                aQuest[i] = value;
             }
-            for (int i = 0; i < samp.Count; i++)
+            for (int i = 0; i < aQuest.Count; i++)
             {
                 // ClassId holds bool.ToString(), which is "True" or "False". checkCorrect compares
                 // against the exact string "True".
-                Frame mF = new Frame { BackgroundColor = Color.White, Padding = 0, CornerRadius = 10, HasShadow = false, ClassId = samp[i].correct.ToString() };
+                Frame mF = new Frame { BackgroundColor = Color.White, Padding = 0, CornerRadius = 10, HasShadow = false, ClassId = aQuest[i].correct.ToString() };
                 mF.GestureRecognizers.Add(tapGestureRecognizer);
                 Frame f = new Frame { BackgroundColor = Color.FromHex("#eee"), Margin = new Thickness(borderWidth, borderWidth, borderWidth, borderWidth), CornerRadius = 8, HasShadow = false, Padding = 10 * scaleFactor };
                 Forms9Patch.Label l = new Forms9Patch.Label
                 {
-                    Text = samp[i].Txt,
+                    Text = aQuest[i].Txt,
                     HorizontalOptions = LayoutOptions.Fill,
                     HorizontalTextAlignment = TextAlignment.Center,
                     MinFontSize = minFont,
@@ -288,7 +287,7 @@ namespace HejSvenska4.Parts
                 };
                 // myFrame is reassigned on every redraw, so it always points at the frame
                 // currently on screen. checkCorrect relies on this to highlight the right answer.
-                samp[i].myFrame = mF;
+                aQuest[i].myFrame = mF;
                 f.Content = l;
                 mF.Content = f;
                 questStack.Children.Add(mF);
@@ -298,12 +297,12 @@ namespace HejSvenska4.Parts
             {
                 Frame fIm = new Frame { BackgroundColor = Color.White, Padding = 0, CornerRadius = 10, HasShadow = false, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Start, Margin = new Thickness(0, 10 * scaleFactor, 0, 0), HeightRequest = 180 * scaleFactor, WidthRequest = 230 * scaleFactor };
                 Frame fm = new Frame { BackgroundColor = Globals.colGray, CornerRadius = 8, HasShadow = false, Margin = new Thickness(borderWidth, borderWidth, borderWidth, borderWidth), Padding = 0 };
-                string abb = mediaUrl + "imgs/" + pgsImg;
+                string imgUrl = mediaUrl + "imgs/" + pgsImg;
                 if (Globals.isAndroid)
                 {
-                    abb = ifh.GetLocalFilePath("Hej4_Media/" + pgsImg);
+                    imgUrl = ifh.GetLocalFilePath("Hej4_Media/" + pgsImg);
                 }
-                Image img = new Image { Source = abb };
+                Image img = new Image { Source = imgUrl };
                 fm.Content = img;
                 fIm.Content = fm;
                 questStack.Children.Add(fIm);
@@ -331,8 +330,8 @@ namespace HejSvenska4.Parts
             // Width is read after the delay. Before the page has been laid out it is -1, which
             // would give the video a negative size.
             await Task.Delay(500);
-            TapGestureRecognizer gr = new TapGestureRecognizer();
-            gr.Tapped += (s, e) =>
+            TapGestureRecognizer closeTap = new TapGestureRecognizer();
+            closeTap.Tapped += (s, e) =>
             {
                 hintFrame.IsVisible = false;
                 vp.Pause();
@@ -351,8 +350,7 @@ namespace HejSvenska4.Parts
                 WidthRequest = 90 * scaleFactor,
                 HeightRequest = 89 * scaleFactor,
             };
-            close.GestureRecognizers.Add(gr);
-            Frame vFrame = new Frame { Margin = new Thickness(0, 20, 0, 0), Padding = new Thickness(3, 10, 3, 5), HasShadow = false };
+            close.GestureRecognizers.Add(closeTap);
             XElement xsize = mainDoc.Element("wid");
             double vidW = Width - 50 * scaleFactor;
             double vidH = vidW;

@@ -121,7 +121,7 @@ namespace HejSvenska4.Parts
                 // A separate player is made for the hideSnd case; its end event goes to the same
                 // SoundFinished path.
                 corrPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-                corrPlayer.PlaybackEnded += new EventHandler(OnPlaybackCorrComplete);
+                corrPlayer.PlaybackEnded += OnPlaybackCorrComplete;
 
                 hideSnd = true;
             }
@@ -506,13 +506,6 @@ namespace HejSvenska4.Parts
             };
             closeBtn.GestureRecognizers.Add(closeTap);
 
-            Frame videoFrame = new Frame
-            {
-                Margin = new Thickness(0, 20, 0, 0),
-                Padding = new Thickness(3, 10, 3, 5),
-                HasShadow = false
-            };
-
             var checkProp = mainDoc.Element("wid");
             // The video is square unless wid and hei give an aspect ratio; for example a 320 wide
             // page with scale 1 gives 270, and hei 9 with wid 16 gives height 151.875.
@@ -777,7 +770,7 @@ namespace HejSvenska4.Parts
             {
                 // CrossSimpleAudioPlayer.Current is a shared instance, so this page's handler is
                 // removed from it when the page goes away.
-                player.PlaybackEnded -= new EventHandler(OnPlaybackComplete);
+                player.PlaybackEnded -= OnPlaybackComplete;
 
             }
             catch (Exception ex)
@@ -807,7 +800,7 @@ namespace HejSvenska4.Parts
                 });
             }
 
-            player.PlaybackEnded += new EventHandler(OnPlaybackComplete);
+            player.PlaybackEnded += OnPlaybackComplete;
         }
 
     }
