@@ -169,19 +169,19 @@ namespace HejSvenska4.Parts
 				{
 					if (!sndIsPlaying)
 					{
-						var snd = pages[pageCount].Snd;
+						var sndFile = pages[pageCount].Snd;
 						if (Globals.isAndroid)
 						{
-							snd = "Hej4_Media/" + pages[pageCount].Snd;
+							sndFile = "Hej4_Media/" + pages[pageCount].Snd;
 						}
 						try
 						{
-							playSound(snd);
+							playSound(sndFile);
 						}
 						catch (Exception)
 						{
 							Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
-							this.snd.IsVisible = true;
+							snd.IsVisible = true;
 						}
 
 					}
@@ -453,19 +453,19 @@ namespace HejSvenska4.Parts
 
             if (autoPlaySnd)
             {
-                var snd = pages[pageCount].Snd;
+                var sndFile = pages[pageCount].Snd;
 				if (Globals.isAndroid)
 				{
-					snd = "Hej4_Media/" + pages[pageCount].Snd;
+					sndFile = "Hej4_Media/" + pages[pageCount].Snd;
 				}
 				try
 				{
-					playSound(snd);
+					playSound(sndFile);
 				}
 				catch (Exception)
 				{
 					Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK");
-					if (!hideSnd) this.snd.IsVisible = true;
+					if (!hideSnd) snd.IsVisible = true;
 				}
             }
 
@@ -511,14 +511,14 @@ namespace HejSvenska4.Parts
                 // Set before playing, so SoundFinished knows this sound ends a correct answer and
                 // must advance.
                 correctSndPlayed = true;
-                var snd = pages[pageCount].Snd;
+                var sndFile = pages[pageCount].Snd;
                 if (Globals.isAndroid)
                 {
-                    snd = "Hej4_Media/"+pages[pageCount].Snd;
+                    sndFile = "Hej4_Media/"+pages[pageCount].Snd;
                 }
 				try
 				{
-					playSound(snd);
+					playSound(sndFile);
 				}
 				catch (Exception)
 				{
@@ -526,7 +526,7 @@ namespace HejSvenska4.Parts
                     // With no sound there is no end event, so the ear image comes back and
                     // advancing happens here instead.
                     correctSndPlayed = false;
-                    if (!hideSnd) this.snd.IsVisible = true;
+                    if (!hideSnd) snd.IsVisible = true;
                     goNext();
 				}      
                  

@@ -39,14 +39,12 @@ namespace HejSvenska4.Parts
 
 			mediaUrl = Globals.mediaUrl;
 
-			O5 showInstructionPage = this;
-
 			var grid2 = new Grid
 			{
 				HorizontalOptions = LayoutOptions.Fill,
 				VerticalOptions = LayoutOptions.Fill
 			};
-			showInstructionPage.mainGrid2 = grid2;
+			mainGrid2 = grid2;
 			MainGrid.Children.Add(mainGrid2);
 
 			var tapGestureRecognizer = new TapGestureRecognizer();
@@ -111,8 +109,6 @@ namespace HejSvenska4.Parts
 				okBtn.IsVisible = false;
 				checkCorrect();
 			};
-			O5 showInstructionPage = this;
-
 			var image2 = new Image
 			{
 				Source = ImageSource.FromResource("HejSvenska4.Interface.Ok_Knapp105x84.png")
@@ -123,7 +119,7 @@ namespace HejSvenska4.Parts
 			image2.WidthRequest = 84 * scale;
 			image2.HeightRequest = 67.2 * scale;
 
-			showInstructionPage.okBtn = image2;
+			okBtn = image2;
 			okBtn.GestureRecognizers.Add(tapGestureRecognizer);
 			mainGrid2.Children.Add(okBtn);
 
@@ -183,7 +179,6 @@ namespace HejSvenska4.Parts
 				sents.Add(ov);
 			}
 
-			O5 showInstructionPage2 = this;
 			var instructionFrame = new Frame
 			{
 				BackgroundColor = Color.White,
@@ -194,7 +189,7 @@ namespace HejSvenska4.Parts
 			instructionFrame.Margin = new Thickness(10 * scale, 100 * scale, 10 * scale, 10 * scale);
 			instructionFrame.VerticalOptions = LayoutOptions.StartAndExpand;
 			instructionFrame.HasShadow = true;
-			showInstructionPage2.mainFrame = instructionFrame;
+			mainFrame = instructionFrame;
 
 
 			mainGrid2.Children.Add(mainFrame);
@@ -208,13 +203,11 @@ namespace HejSvenska4.Parts
 			dragsArr = new List<Forms9Patch.Frame>();
 			dragObjs = new List<O5Drag>();
 			dropObjs = new List<O5Drop>();
-			O5 showInstructionPage = this;
-
 			var stack1 = new StackLayout
 			{
 				VerticalOptions = LayoutOptions.Start
 			};
-			showInstructionPage.stIntMain = stack1;
+			stIntMain = stack1;
 
 			int stoppNum = 0;
 			for (int i = 0; i < sents.Count; i++)
@@ -243,59 +236,59 @@ namespace HejSvenska4.Parts
 
 			// "*nl*" splits a sentence into at most two displayed lines, and only the first two
 			// parts are used. "***" marks a gap.
-			String[] str2 = str.Split(new string[] { "*nl*" }, StringSplitOptions.None);
-			String line1Str = str2[0]; String line2Str = ""; String[] arr2 = line1Str.Split(new string[] { "***" }, StringSplitOptions.None); String[] arr_2 = null;
+			String[] lines = str.Split(new string[] { "*nl*" }, StringSplitOptions.None);
+			String line1Str = lines[0]; String line2Str = ""; String[] line1Parts = line1Str.Split(new string[] { "***" }, StringSplitOptions.None); String[] line2Parts = null;
 
-			if (str2.Length > 1)
+			if (lines.Length > 1)
 			{
-				line2Str = str2[1]; hasLine2 = true; arr_2 = line2Str.Split(new string[] { "***" }, StringSplitOptions.None);
+				line2Str = lines[1]; hasLine2 = true; line2Parts = line2Str.Split(new string[] { "***" }, StringSplitOptions.None);
 			}
 			sen.questTxt = "";
 			// A gap on the first line wins, and only the first "***" of a line becomes a gap. The
 			// answer is the word after the marker, up to the first space, with "_" turned into a
 			// space. For example, "Jag ***heter Anna" gives the answer "heter" and the trailing
 			// text " Anna".
-			if (arr2.Length > 1)
+			if (line1Parts.Length > 1)
 			{
-				arrText.Add(arr2[0]);
-				int indx = arr2[1].IndexOf(" ");
+				arrText.Add(line1Parts[0]);
+				int indx = line1Parts[1].IndexOf(" ");
 				if (indx == -1)
 				{
-					indx = arr2[1].Length;
+					indx = line1Parts[1].Length;
 				}
-				var xs = arr2[1].Substring(0, indx);
-				xs = xs.Replace("_", " ");
-				sen.questTxt = xs;
+				var answer = line1Parts[1].Substring(0, indx);
+				answer = answer.Replace("_", " ");
+				sen.questTxt = answer;
 				O5Drag dg = new O5Drag();
-				dg.txt = xs;
+				dg.txt = answer;
 				dg.dragId = num.ToString();
 				dragObjs.Add(dg);
-				arrText.Add(arr2[1].Substring(indx));
-				if (str2.Length > 1)
+				arrText.Add(line1Parts[1].Substring(indx));
+				if (lines.Length > 1)
 				{
 					arrText2.Add(line2Str);
 				}
 			}
-			else if (arr_2 != null && arr_2.Length > 1)
+			else if (line2Parts != null && line2Parts.Length > 1)
 			{
 				arrText.Add(line1Str);
-				arrText2.Add(arr_2[0]);
-				int indx = arr_2[1].IndexOf(" ");
+				arrText2.Add(line2Parts[0]);
+				int indx = line2Parts[1].IndexOf(" ");
 				if (indx == -1)
 				{
-					indx = arr_2[1].Length;
+					indx = line2Parts[1].Length;
 				}
-				var xs = arr_2[1].Substring(0, indx);
-				xs = xs.Replace("_", " ");
-				sen.questTxt = xs;
+				var answer = line2Parts[1].Substring(0, indx);
+				answer = answer.Replace("_", " ");
+				sen.questTxt = answer;
 				O5Drag dg = new O5Drag();
-				dg.txt = xs;
+				dg.txt = answer;
 				dg.dragId = num.ToString();
 				dragObjs.Add(dg);
-				arrText2.Add(arr_2[1].Substring(indx));
+				arrText2.Add(line2Parts[1].Substring(indx));
 
 			}
-			var stackLine2 = new StackLayout
+			var sentStack = new StackLayout
 			{
 				HorizontalOptions = LayoutOptions.Fill,
 				VerticalOptions = LayoutOptions.Start
@@ -378,7 +371,7 @@ namespace HejSvenska4.Parts
 					}
 					catch (Exception e) { }
 
-					stackLine2.Children.Add(stackLine1);
+					sentStack.Children.Add(stackLine1);
 
 					if (hasLine2 == true)
 					{
@@ -390,10 +383,10 @@ namespace HejSvenska4.Parts
 							FontSize = fontsize
 						};
 						stackLine3.Children.Add(lbTxt3);
-						stackLine2.Children.Add(stackLine3);
+						sentStack.Children.Add(stackLine3);
 					}
 
-					od.dropStack = stackLine2;
+					od.dropStack = sentStack;
 					od.dropLine = stackLine1;
 				}
 				else if (arrText2.Count > 1)
@@ -406,7 +399,7 @@ namespace HejSvenska4.Parts
 						VerticalTextAlignment = TextAlignment.Center
 					};
 					stackLine1.Children.Add(lbTxt1);
-					stackLine2.Children.Add(stackLine1);
+					sentStack.Children.Add(stackLine1);
 					StackLayout stackLine2B = new StackLayout
 					{
 						HorizontalOptions = LayoutOptions.Start,
@@ -434,9 +427,9 @@ namespace HejSvenska4.Parts
 						stackLine2B.Children.Add(lbTxt3);
 					}
 					catch (Exception e) { }
-					stackLine2.Children.Add(stackLine2B);
+					sentStack.Children.Add(stackLine2B);
 
-					od.dropStack = stackLine2;
+					od.dropStack = sentStack;
 					od.dropLine = stackLine2B;
 				}
 			}
@@ -452,10 +445,10 @@ namespace HejSvenska4.Parts
 				};
 				stackLine1.Children.Add(lbTxt1);
 
-				stackLine2.Children.Add(stackLine1);
+				sentStack.Children.Add(stackLine1);
 			}
 
-			sl.Children.Add(stackLine2);
+			sl.Children.Add(sentStack);
 		}
 
 		async void addDrags()
@@ -514,8 +507,7 @@ namespace HejSvenska4.Parts
 				// and origY so sendBackDrag can return it there.
 				fArr[i].TranslateTo(startX, startY, 0);
 				Random rand1 = new Random();
-				O5Drag dg = new O5Drag();
-				dg = getDragArrObj(fArr[i].ClassId);
+				O5Drag dg = getDragArrObj(fArr[i].ClassId);
 				dg.isOnObject = false;
 				dg.origX = startX;
 				dg.origY = startY;
