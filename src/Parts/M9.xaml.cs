@@ -206,11 +206,11 @@ namespace HejSvenska4.Parts
                 IsVisible = visible
             };
             imageHolder.Children.Add(dotImg,
-                                    Constraint.RelativeToView(headerPart, (RelativeLayout, view) =>
+                                    Constraint.RelativeToView(headerPart, (parent, view) =>
                                     {
                                         return view.Width * (currOb.spotX / mainImageSize.Width);
                                     }),
-                                    Constraint.RelativeToView(headerPart, (RelativeLayout, view) =>
+                                    Constraint.RelativeToView(headerPart, (parent, view) =>
                                     {
                                         return view.Height * (currOb.spotY / mainImageSize.Height);
                                     }),

@@ -244,7 +244,7 @@ namespace HejSvenska4.Parts
                 // The id is the item's position in XML order, and the dot's ClassId gets the same
                 // string, so getObj can find the item from the tapped dot even after the list is
                 // shuffled.
-                currOb.myId = id.ToString() ?? "";
+                currOb.myId = id.ToString();
                 o13Items.Add(currOb);
                 var startAct = new Image
                 {
@@ -252,19 +252,19 @@ namespace HejSvenska4.Parts
                     WidthRequest = 30*scale,
                     HeightRequest = 30*scale,
                     Margin = new Thickness(-18*scale,-18*scale,0,0),
-                    ClassId = id.ToString() ?? "",
+                    ClassId = id.ToString(),
                     Opacity = 0.6
                 };
 
                 imageHolder.Children.Add(startAct,
-                                    Constraint.RelativeToView(headerPart, (RelativeLayout, view) =>
+                                    Constraint.RelativeToView(headerPart, (parent, view) =>
                                     {
                                         // Maps the spot's X from source-image pixels to displayed
                                         // width, e.g. spotX 300 on an 1200-wide image shown 600
                                         // wide gives 150.
                                         return view.Width * (currOb.spotX / mainImageSize.Width);
                                     }),
-                                    Constraint.RelativeToView(headerPart, (RelativeLayout, view) =>
+                                    Constraint.RelativeToView(headerPart, (parent, view) =>
                                     {
                                         return view.Height * (currOb.spotY / mainImageSize.Height); 
                                     }),

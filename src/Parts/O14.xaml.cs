@@ -110,12 +110,12 @@ public partial class O14 : ContentPage
 		}
 
 		// Without the sound button, less top margin is needed: 80 instead of 90, both scaled.
-		var osX = 90d * scaleFactor;
+		var topMargin = 90d * scaleFactor;
 		if (hideSnd)
 		{
-			osX = 80 * scaleFactor;
+			topMargin = 80 * scaleFactor;
 		}
-		stMain.Margin = new Thickness(0, osX, 0, 0);
+		stMain.Margin = new Thickness(0, topMargin, 0, 0);
 		
 		fontSizTxt = 28 * scaleFactor;
 		fontSizInput = 28 * scaleFactor;
@@ -429,8 +429,8 @@ public partial class O14 : ContentPage
 		{
 			// The entry is cleared only when updateErrors returns true. Otherwise the wrong letter
 			// stays in the entry.
-			var retVal = tb.updateErrors();
-			if (retVal == true)
+			var showNext = tb.updateErrors();
+			if (showNext == true)
 			{
 				inTxt.Text = "";
 				inTxt.Focus();
@@ -560,9 +560,7 @@ public partial class O14 : ContentPage
 		base.OnAppearing();
 
 		// The platform call reads the iOS safe-area insets and uses them as the grid margin.
-		var d = this.On<iOS>();
-        var sai = d.SafeAreaInsets();
-		MainGrid.Margin = sai;
+		MainGrid.Margin = this.On<iOS>().SafeAreaInsets();
 
 		// OnDisappearing removes both, so they are added again on every appearance. On Android,
 		// playback goes through ipsMV, and its end is reported by the "sPlayerMess" message

@@ -51,13 +51,13 @@ namespace HejSvenska4.Parts
             InitializeComponent();
             mediaUrl = Globals.mediaUrl;
             helpShown = false;
-            TapGestureRecognizer tap1 = new TapGestureRecognizer();
-            tap1.Tapped += (s, e) => {
+            TapGestureRecognizer tapHelp = new TapGestureRecognizer();
+            tapHelp.Tapped += (s, e) => {
                 helpClicked();
             };
 
             tb.AddTopBar(MainGrid);
-            tb.tipsBtn.GestureRecognizers.Add(tap1);
+            tb.tipsBtn.GestureRecognizers.Add(tapHelp);
             XElement tip=specs.Element("tip");
             bool showTip=false;
             if(tip!=null){
@@ -119,25 +119,25 @@ namespace HejSvenska4.Parts
             if (!hideSnd)
             {
                 Grid gr = new Grid();
-                TapGestureRecognizer tap2 = new TapGestureRecognizer();
-                tap2.Tapped += (s, e) =>
+                TapGestureRecognizer tapSnd = new TapGestureRecognizer();
+                tapSnd.Tapped += (s, e) =>
                 {
                     if (!sndIsPlaying && !answered)
                     {
                         // pageCount is used as an index into pages; once a page is solved it
                         // already points at the next one, and after the last page it equals
                         // pages.Count, so the sound waits until setQuest shows the next page.
-                        string tmpUrl = pages[pageCount].Snd;
+                        string sndUrl = pages[pageCount].Snd;
                         // On Android the path is prefixed with the local media folder and later
                         // resolved to a file by IFileHelper; elsewhere playSound streams it from
                         // mediaUrl.
                         if (Globals.isAndroid)
                         {
-                            tmpUrl = "Hej4_Media/" + pages[pageCount].Snd;
+                            sndUrl = "Hej4_Media/" + pages[pageCount].Snd;
                         }
                         try
                         {
-                            playSound(tmpUrl);
+                            playSound(sndUrl);
                         }
                         catch (Exception eSnd)
                         {
@@ -162,7 +162,7 @@ namespace HejSvenska4.Parts
                 gr.Children.Add(sndAct);
                 gr.Children.Add(snd);
                 stMain.Children.Add(gr);
-                snd.GestureRecognizers.Add(tap2);
+                snd.GestureRecognizers.Add(tapSnd);
             }
 
             autoPlaySnd = false;
@@ -374,13 +374,13 @@ namespace HejSvenska4.Parts
             // A solved page is checked once, until setQuest shows the next one, and the answers
             // that help shows are not checked.
             if (answered || helpShown) return;
-            int totCount = 0;
+            int rightCount = 0;
             for (int i = 0; i < entList.Count; i++)
             {
                 if (entList[i].Text == corrStr[i])
                 {
                     frameList[i].BorderColor=Globals.colGreen;
-                    totCount++;
+                    rightCount++;
                 }else{
                     frameList[i].BorderColor=Globals.colRed;
                 }
@@ -389,7 +389,7 @@ namespace HejSvenska4.Parts
             // pageCount only advances when every blank on the page is right; a wrong answer leaves
             // the same page and goNext rebuilds it after the delay, clearing what was typed. A
             // page with no blanks counts as fully correct.
-            if (totCount == entList.Count)
+            if (rightCount == entList.Count)
             {               
                 answered = true;
                 numOfPoints++;

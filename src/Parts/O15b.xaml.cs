@@ -59,13 +59,13 @@ namespace HejSvenska4.Parts
 			sndIsPlaying = false;
 			player = CrossSimpleAudioPlayer.Current;
 
-			TapGestureRecognizer tgr2 = new TapGestureRecognizer();
-			tgr2.Tapped += (s, e) => {
+			TapGestureRecognizer tgrHelp = new TapGestureRecognizer();
+			tgrHelp.Tapped += (s, e) => {
 				helpClicked();
 			};
 
 			tb.AddTopBar(MainGrid);
-			tb.tipsBtn.GestureRecognizers.Add(tgr2);
+			tb.tipsBtn.GestureRecognizers.Add(tgrHelp);
 
 			//Get instruction
 			var el = specs.Element("tip");
@@ -105,9 +105,9 @@ namespace HejSvenska4.Parts
 			numOfPoints = 0;
 
 
-			XElement el2 = specs.Element("hideSnd");
+			XElement hideSndEl = specs.Element("hideSnd");
 			hideSnd = false;
-			if (el2 != null)
+			if (hideSndEl != null)
 			{
 				// Only the value "1" hides the sound button; any other value keeps it.
 				if (specs.Element("hideSnd").Value == "1")
@@ -273,9 +273,9 @@ namespace HejSvenska4.Parts
 			dataFrIn.Content = txtGr;
 			dataFr.Content = dataFrIn;
 
-			TapGestureRecognizer tgr3 = new TapGestureRecognizer();
+			TapGestureRecognizer tgrOk = new TapGestureRecognizer();
 
-			tgr3.Tapped += (s, e) => {
+			tgrOk.Tapped += (s, e) => {
 				okBtn.IsVisible = false;
 				okBtn.IsEnabled = false;
 				checkCorrect();
@@ -292,18 +292,18 @@ namespace HejSvenska4.Parts
 				HeightRequest = 67.2 * scaleFactor,
 			};
 
-			okBtn.GestureRecognizers.Add(tgr3);
+			okBtn.GestureRecognizers.Add(tgrOk);
 			okBtn.IsVisible = false;
 
 			//Add instructions 
 			pages = new List<O15bPage>();
 			int counter = 0;
-			foreach (XElement doc in mainDoc.Descendants("page"))
+			foreach (XElement page in mainDoc.Descendants("page"))
 			{
 				O15bPage p = new O15bPage();
-				p.Snd = doc.Element("snd").Value;
-				p.MainTxt = doc.Element("txt").Value;
-				p.ShowText = doc.Element("showTxt").Value;
+				p.Snd = page.Element("snd").Value;
+				p.MainTxt = page.Element("txt").Value;
+				p.ShowText = page.Element("showTxt").Value;
 				p.QuestTxt = p.MainTxt;
 				// QuestTxt is the expected answer: "***" markers are removed and underscores
 				// become spaces.
@@ -403,10 +403,10 @@ namespace HejSvenska4.Parts
 				numOfPoints++;
 				tb.updatePoints(numOfPoints, maxPoints);
 
-				string fil2 = pages[pageCount].Snd;
+				string sndUrl = pages[pageCount].Snd;
 				if (Globals.isAndroid)
 				{
-					fil2 = "Hej4_Media/" + pages[pageCount].Snd;
+					sndUrl = "Hej4_Media/" + pages[pageCount].Snd;
 				}
 
 				try
@@ -414,7 +414,7 @@ namespace HejSvenska4.Parts
 					// pageCount is advanced before playback, so SoundFinished and goNext already
 					// see the next page; if playback throws, goNext runs here instead.
 					pageCount++;
-					playSound(fil2);
+					playSound(sndUrl);
 				}
 				catch (Exception e2)
 				{
