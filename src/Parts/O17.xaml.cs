@@ -36,7 +36,7 @@ public partial class O17 : ContentPage
     Forms9Patch.Frame selectedDrag;
     Grid selectedDrop;
     Label hintLbl;
-    TapGestureRecognizer dragTap, dropTap, frameTap;
+    TapGestureRecognizer okTap, dropTap, frameTap;
     ImageSource diaChar1Gray, diaChar1Green, diaChar1Red, diaChar1Orange, diaChar2Gray, diaChar2Green, diaChar2Red, diaChar2Orange;
     IFileHelper ifh = DependencyService.Get<IFileHelper>();
     IPlaySoundMV ipsMV = DependencyService.Get<IPlaySoundMV>();
@@ -157,8 +157,8 @@ public partial class O17 : ContentPage
 
         snd.GestureRecognizers.Add(sndClick);
 
-        dragTap = new TapGestureRecognizer();
-        dragTap.Tapped += (s, e) => {
+        okTap = new TapGestureRecognizer();
+        okTap.Tapped += (s, e) => {
             okBtn.IsVisible = false;
             checkCorrect();
         };
@@ -171,7 +171,7 @@ public partial class O17 : ContentPage
         // 84 × 67.2 keeps the 105:84 ratio of the source image (0.8 scale).
         okBtn.HeightRequest = 67.2 * scale;
 
-        okBtn.GestureRecognizers.Add(dragTap);
+        okBtn.GestureRecognizers.Add(okTap);
         okBtn.IsVisible = false;
         MainGrid.Children.Add(okBtn);
 
@@ -236,7 +236,7 @@ public partial class O17 : ContentPage
             }
             oPage.dragObjects = new List<O17Drag>();
             oPage.dropObjects = new List<O17Drop>();
-            int id = 0; ;
+            int id = 0;
             foreach (XElement dObjEl in pageEl.Descendants("dialogueobject")) {
                 O17Drop dropObj = new O17Drop();
                 O17Drag dragObj = new O17Drag();

@@ -349,7 +349,7 @@ namespace HejSvenska4.Parts
                 BackgroundColor = Color.White,
                 BorderColor = Globals.colGray,
                 Padding = (new Thickness(15 * scaleFactor, 10 * scaleFactor, 10 * scaleFactor, 10 * scaleFactor)),
-                Margin = (new Thickness(0 * scaleFactor, 0 * scaleFactor, 0 * scaleFactor, (10 * scaleFactor))),
+                Margin = new Thickness(0, 0, 0, 10 * scaleFactor),
                 BorderRadius = (float)(5 * scaleFactor),
                 OutlineWidth = (float)(5 * scaleFactor),
                 HasShadow = true,
@@ -419,8 +419,7 @@ namespace HejSvenska4.Parts
             }
 
 
-            String qStr = pages[pageCount].BeforeTxt + blankTxt + pages[pageCount].AfterTxt;//Queston String
-            mainLbl.Text = qStr;
+            mainLbl.Text = pages[pageCount].BeforeTxt + blankTxt + pages[pageCount].AfterTxt;
 
             //get random objects
             var objs = pages[pageCount].O18aObjects;

@@ -2,12 +2,12 @@ using System.Collections.Generic;
 namespace HejSvenska4.Parts
 {
 /// <summary>
-/// Picture and caption of a subject for an O18a page; "TXt" is the property's name as written.
+/// Picture and caption of a subject for an O18a page.
 /// </summary>
 public class O18aSubject
 {
     public string Img { get; set; }
-    public string TXt { get; set; }   
+    public string Txt { get; set; }   
 }
 
 public class O18aObject

@@ -70,13 +70,13 @@ namespace HejSvenska4.Parts
             InitializeComponent();
             mediaUrl = Globals.mediaUrl;
 
-            TapGestureRecognizer TapGestureRecognizer = new TapGestureRecognizer();
-            TapGestureRecognizer.Tapped += (s, e) =>
+            TapGestureRecognizer helpTap = new TapGestureRecognizer();
+            helpTap.Tapped += (s, e) =>
             {
                 helpClicked();
             };
             tb.AddTopBar(MainGrid);
-            tb.tipsBtn.GestureRecognizers.Add(TapGestureRecognizer);
+            tb.tipsBtn.GestureRecognizers.Add(helpTap);
 
             XElement tip = specs.Element("tip");
             bool hasTips = false;
@@ -165,8 +165,7 @@ namespace HejSvenska4.Parts
                 // the last.
                 if (!sndIsPlaying && !answered)
                 {
-                    Frame vp = s as Frame;
-                    activeFrame = vp;
+                    activeFrame = s as Frame;
                     checkCorrect();
                 }
             };
@@ -240,9 +239,9 @@ namespace HejSvenska4.Parts
                 // prompt's sound (or none, after the last) from playing before that prompt is set.
                 if (!sndIsPlaying && !answered)
                 {
-                    string sOggOuUrl = o19quests[questCount].snd;
-                    if (Globals.isAndroid) { sOggOuUrl = "Hej4_Media/" + o19quests[questCount].snd; }
-                    try { playSound(sOggOuUrl); } catch (Exception) { snd.IsVisible = true; Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                    
+                    string sndFile = o19quests[questCount].snd;
+                    if (Globals.isAndroid) { sndFile = "Hej4_Media/" + o19quests[questCount].snd; }
+                    try { playSound(sndFile); } catch (Exception) { snd.IsVisible = true; Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                    
                 }
             };
             sndAct = new Image
@@ -304,8 +303,8 @@ namespace HejSvenska4.Parts
         void addBtns()
         {
             
-            double xx = startX;
-            double yy = startY;
+            double positionX = startX;
+            double positionY = startY;
 
             addedBtns = new List<Frame>();
             for (int i = 0; i < o19bjs.Count; i++)
@@ -342,30 +341,30 @@ namespace HejSvenska4.Parts
             // Draws tiles at random from a copy until it is empty, giving a shuffled order while
             // addedBtns keeps the original index order.
             List<Frame> origBtns = new List<Frame>(addedBtns);
-            List<Frame> tempBtns = new List<Frame>();
+            List<Frame> shuffledBtns = new List<Frame>();
             Random rnd = new Random();
             while (origBtns.Count > 0)
             {
                 int rndInd = rnd.Next(origBtns.Count);
-                tempBtns.Add(origBtns[rndInd]);
+                shuffledBtns.Add(origBtns[rndInd]);
                 origBtns.RemoveAt(rndInd);
             }
 
-            for (int i = 0; i < tempBtns.Count; i++)
+            for (int i = 0; i < shuffledBtns.Count; i++)
             {
                 // Zero-length TranslateTo places tiles immediately; position comes from
                 // translation, so all tiles share the grid origin and only this offset separates
                 // them.
-                tempBtns[i].TranslateTo(xx, yy, 0);
+                shuffledBtns[i].TranslateTo(positionX, positionY, 0);
                 
-                xx += FrameWidth + HoriMarg;
+                positionX += FrameWidth + HoriMarg;
                 // Row breaks after the third, sixth and ninth tile.
                 if ((i == 2) || (i == 5) || (i == 8))
                 {
-                    xx = startX;
+                    positionX = startX;
                     // Row step is tile height plus 35 scaled units plus VertMarg, which is
                     // negative; at scale 1 that is 90 + 35 - 15 = 110.
-                    yy += FrameWidth + ((35 * scaleFactor) + VertMarg);
+                    positionY += FrameWidth + ((35 * scaleFactor) + VertMarg);
                 }
             }
             setQuest();
@@ -391,10 +390,10 @@ namespace HejSvenska4.Parts
                 lbl.Text = o19quests[questCount].questStr;
             }
             if (autoPlaySnd) {
-                string sOggOuUrl = o19quests[questCount].snd;
-                if (Globals.isAndroid) { sOggOuUrl = "Hej4_Media/" + o19quests[questCount].snd; }
+                string sndFile = o19quests[questCount].snd;
+                if (Globals.isAndroid) { sndFile = "Hej4_Media/" + o19quests[questCount].snd; }
 
-                try { playSound(sOggOuUrl); } catch (Exception) { snd.IsVisible = true; Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                
+                try { playSound(sndFile); } catch (Exception) { snd.IsVisible = true; Application.Current.MainPage.DisplayAlert("Alert", "Ljudet saknas", "OK"); }                
             }
         }
         /// <summary>

@@ -65,17 +65,17 @@ namespace HejSvenska4.Parts
 			tb.tipsBtn.GestureRecognizers.Add(tapRek);
 
 			var tipsElement = specs.Element("tip");
-			var fiTip = false;
+			var hasTip = false;
 			if (tipsElement != null)
 			{
-				fiTip = true;
+				hasTip = true;
 				var sndUrl = "";
 				var tipSndElement = specs.Element("tipsound");
 				if(tipSndElement != null)
 				{
 					sndUrl = mediaUrl + "snds/" + tipSndElement.Value;
 				}
-				// Tip text of three characters or fewer adds no tip holder. fiTip still tells the
+				// Tip text of three characters or fewer adds no tip holder. hasTip still tells the
 				// bottom bar that a tip exists.
 				if(tipsElement.Value.Length > 3)
 				{
@@ -85,7 +85,7 @@ namespace HejSvenska4.Parts
 			}
 
 			bb = new BottomBar();
-			bb.AddBottomBar(MainGrid, fiTip);
+			bb.AddBottomBar(MainGrid, hasTip);
 
 			ph = new PokalHolder();
 			ph.AddPokal(MainGrid);
@@ -154,8 +154,7 @@ namespace HejSvenska4.Parts
 				// after the last.
 				if(!sndIsPlaying && !answered)
 				{
-					var btnTapped = s as Forms9Patch.Frame;
-					activeFrame = btnTapped;
+					activeFrame = s as Forms9Patch.Frame;
 					checkCorrect();
 				}
 			};
@@ -273,7 +272,7 @@ namespace HejSvenska4.Parts
 
 			o19cquests = new List<O19cQuest>();
 			o19cbjs = new List<O19cObject>();
-			int tlCount = 0;
+			int index = 0;
 			// Each alt gives one question (its snd) and one button (its txt), both with the same
 			// id. An alt missing snd or txt makes Element return null and the Value read throws.
 			foreach (var alt in mainDoc.Descendants("alt"))
@@ -281,15 +280,15 @@ namespace HejSvenska4.Parts
 				var o19cq = new O19cQuest();
 				o19cq.questStr = "";
 				o19cq.snd = alt.Element("snd").Value;
-				o19cq.quesId = tlCount.ToString() ?? "";
+				o19cq.quesId = index.ToString();
 				o19cquests.Add(o19cq);
 
 				var o19cbj = new O19cObject();
 				o19cbj.str = alt.Element("txt").Value;
-				o19cbj.objId = tlCount.ToString() ?? "";
+				o19cbj.objId = index.ToString();
 				o19cbjs.Add(o19cbj);
 
-				tlCount++;
+				index++;
 			}
 
 			// One point per alt, so the exercise ends when every alt has been answered.
@@ -346,27 +345,27 @@ namespace HejSvenska4.Parts
 				InnerGrid.Children.Add(fr);
 				// ClassId is the same counter value as the quesId of the matching sound. A button
 				// and its sound pair up only by their order in the XML.
-				fr.ClassId = i.ToString() ?? "";
+				fr.ClassId = i.ToString();
 			}
 
 			// Works on a copy so addedBtns keeps XML order. Each picked frame is removed, so every
 			// button is placed exactly once.
 			var copyList = new List<Frame>(addedBtns);
-			var bgsArr = new List<Frame>();
+			var shuffledBtns = new List<Frame>();
 			Random rnd = new Random();
 			while (copyList.Count > 0)
 			{
 				int index = rnd.Next(copyList.Count); //pick a random item from the master list
-				bgsArr.Add(copyList[index]); //place it at the end of the randomized list
+				shuffledBtns.Add(copyList[index]); //place it at the end of the randomized list
 				copyList.RemoveAt(index);
 			}
 
 			// Places the buttons in shuffled order, three per row, using absolute translations
 			// from the grid's top-left corner.
-			for (int i = 0; i < bgsArr.Count; i++)
+			for (int i = 0; i < shuffledBtns.Count; i++)
 			{
 				// A duration of 0 moves the button at once, with no visible animation.
-				bgsArr[i].TranslateTo(positionX, positionY, 0);
+				shuffledBtns[i].TranslateTo(positionX, positionY, 0);
 				positionX += FrameWidth + HoriMarg;
 				// Wraps to a new row after indexes 2, 5, 8 and so on. The listed cases keep rows
 				// of three for up to 24 buttons.
