@@ -261,7 +261,6 @@ namespace HejSvenska4.Parts
 			stLines = new List<StackLayout>();
 			labelList = new List<Label>();
 
-			stLines = new List<StackLayout>();
 			// "*nl*" separates display lines. Each line gets its own horizontal row, in the same
 			// order as stLines, so index i below addresses the matching row.
 			var lineArr = pages[pageCount].MainTxt.Split(new string[] { "*nl*" }, StringSplitOptions.None);
