@@ -5,9 +5,9 @@ using Xunit;
 namespace HejSvenska4.Tests
 {
     /// <summary>
-    /// Slips that gave visibly wrong results, seen in the screens' own views.
+    /// Details of what the screens draw and play, seen in their own views.
     /// </summary>
-    public class SlipTests
+    public class ScreenDetailTests
     {
         static T[] Views<T>(Element element) where T : Element =>
             ((IElementController)element).LogicalChildren.SelectMany(c => Views<T>(c)).Concat(element is T t ? new[] { t } : new T[0]).ToArray();
