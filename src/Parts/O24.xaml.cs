@@ -235,7 +235,7 @@ namespace HejSvenska4.Parts
 			};
 
 			pages = new List<O24Page>();
-			int kk = 0;
+			int pageTotal = 0;
 			foreach (var n in mainDoc.Descendants("page"))
 			{
 				var pag = new O24Page();
@@ -245,10 +245,10 @@ namespace HejSvenska4.Parts
 				pag.Snd = n.Element("snd").Value;
 				pag.MainTxt = n.Element("txt").Value;
 				pages.Add(pag);
-				kk++;
+				pageTotal++;
 			}
 			// One point per page, so maxPoints equals the number of page elements.
-			maxPoints = kk;
+			maxPoints = pageTotal;
 			tb.showPoints(maxPoints);
 
 			setQuest();
